@@ -1,4 +1,3 @@
-using BRALADEX.EXP;
 using Library.Helper;
 using System;
 using System.Threading.Tasks;

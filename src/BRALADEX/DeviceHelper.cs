@@ -1,4 +1,4 @@
-using Helper;
+using Library.Helper;
 using System.Threading.Tasks;
 
 namespace BRALADEX

@@ -1,5 +1,5 @@
-using IxMilia.Dxf.Entities;
 using Library.Helper;
+using Library.Types;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -16,8 +16,8 @@ namespace BRALADEX
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.myTextBox1 = new MyWindowsFormsControlLibrary.MyTextBox();
-            this.myProgressBar1 = new MyWindowsFormsControlLibrary.MyProgressBar();
+            this.myTextBox1 = new CustomView.MyTextBox();
+            this.myProgressBar1 = new CustomView.ProgressBar();
             this.serialPort1 = new System.IO.Ports.SerialPort(this.components);
             this.timer_checkState = new System.Windows.Forms.Timer(this.components);
             this.SuspendLayout();
@@ -73,8 +73,8 @@ namespace BRALADEX
             this.PerformLayout();
         }
 
-        private MyWindowsFormsControlLibrary.MyTextBox myTextBox1;
-        private MyWindowsFormsControlLibrary.MyProgressBar myProgressBar1;
+        private CustomView.MyTextBox myTextBox1;
+        private CustomView.ProgressBar myProgressBar1;
         private System.IO.Ports.SerialPort serialPort1;
         private System.Windows.Forms.Timer timer_checkState;
     }

@@ -28,3 +28,7 @@ namespace BRALADEX
 		}
   }
 }
+namespace BRALADEX
+{
+    public enum ImageTransformType { Gray, Binary, Dither, Edge }
+}

@@ -80,3 +80,8 @@ namespace BRALADEX
         }
     }
 }
+namespace BRALADEX
+{
+    public enum RotaryOutput { Y, Z, A }
+    public enum RotaryType { CN, BRALADEX_R6, Other }
+}

@@ -1,19 +1,19 @@
-using Helper;
+using Library.Helper;
 using System.Drawing;
 using System.Windows.Forms;
-namespace BRALADEX
+namespace Library.View
 {
     /// <summary>
     /// Modal wait dialog that can be opened and closed from any thread. SetTitle and SetMessage
     /// change labels directly, so call them on the UI thread.
     /// </summary>
-    public class WaitingBox
+    public class FormWaiting
     {
         private Form form;
         private Label title;
         private Label message;
-        private MyProgressBar progress;
-        public WaitingBox(int w = 400, int h = 200, bool showProgressBar = false)
+        private CustomView.ProgressBar progress;
+        public FormWaiting(int w = 400, int h = 200, bool showProgressBar = false)
         {
             form = QuickForm.CreatWhiteForm(w, h);
             form.BackColor = Control.DefaultBackColor;
@@ -39,7 +39,7 @@ namespace BRALADEX
             {
                 // The bar is 80% of the dialog width and starts at 10%, so it is centred. With w =
                 // 400 it is 320 wide at x = 40, sitting 16 px above the bottom edge.
-                progress = new MyProgressBar((int)(w*0.8), 21);
+                progress = new CustomView.ProgressBar { Size = new Size((int)(w * 0.8), 21) };
                 form.Controls.Add(progress);
                 progress.Location = new Point((int)(w * 0.1), h - progress.Height - 16);
             }
@@ -78,7 +78,7 @@ namespace BRALADEX
                 form.ShowDialog();
             });
         }
-        public void Close()
+        public void BeginClose()
         {
             // Queued after any pending BeginShowDialog, so it can be called from a worker thread.
             DispatcherHelper.BeginInvokeOnMainThread(() => 
