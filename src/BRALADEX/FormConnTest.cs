@@ -1,4 +1,3 @@
-using Device;
 using Library;
 using Library.Extension;
 using Library.Helper;
@@ -27,7 +26,7 @@ namespace BRALADEX
         private System.Windows.Forms.Button button10S;
         private System.Windows.Forms.Button button60S;
         private System.Windows.Forms.Button button600S;
-        private Library.View.MyProgressBar myProgressBarProg;
+        private CustomView.ProgressBar myProgressBarProg;
         private System.Windows.Forms.Label labelTitle;
         private System.Windows.Forms.Label labelDetail;
 
@@ -206,7 +205,7 @@ namespace BRALADEX
             this.button10S = new System.Windows.Forms.Button();
             this.button60S = new System.Windows.Forms.Button();
             this.button600S = new System.Windows.Forms.Button();
-            this.myProgressBarProg = new Library.View.MyProgressBar();
+            this.myProgressBarProg = new CustomView.ProgressBar();
             this.labelTitle = new System.Windows.Forms.Label();
             this.labelDetail = new System.Windows.Forms.Label();
             this.SuspendLayout();

@@ -25,7 +25,7 @@ namespace BRALADEX
         /// Hands the result labels to the base form so the pass, fail or count text shown here can
         /// be read from outside.
         /// </summary>
-        public override (Label labelT, Label labelD) GetResult()
+        public override (Label status, Label message) GetResult()
         {
             return (this.labelTitle, this.labelDetail);
         }

@@ -1,4 +1,3 @@
-using Device;
 using Library;
 using Library.Extension;
 using Library.View;
@@ -24,7 +23,7 @@ namespace BRALADEX
 		private TestType type;
 
         private System.ComponentModel.IContainer components;
-        private MyProgressBar myProgressBarProg;
+        private CustomView.ProgressBar myProgressBarProg;
         private Label label2;
         private Button buttonQuick;
         private Button buttonFull;
@@ -135,11 +134,11 @@ namespace BRALADEX
 					// Progress, the testing state and the result are read from this object after
 					// each poll.
 					var res = conn.Device.spiFlashTestStatus;
-					conn.SendData(Device.Commands.SetSpiFlashTestTask(1, 0, len), CommandSender.Type.Command);
+					conn.SendData(Commands.SetSpiFlashTestTask(1, 0, len), CommandSender.Type.Command);
 					while (true)
 					{
                         // 强制读更新
-                        conn.SendData(Device.Commands.SystemRead2(new byte[] { 1 }), CommandSender.Type.Command);
+                        conn.SendData(Commands.SystemRead2(new byte[] { 1 }), CommandSender.Type.Command);
                         await Task.Delay(200);
 						// For example, testFrom 0, now 262144 and testLen 524288 give 50.
 						int percent = (int)((res.now - res.testFrom) * 100 / res.testLen);
@@ -152,7 +151,7 @@ namespace BRALADEX
 						{
 							if (RequestStop)
 							{
-								conn.SendData(Device.Commands.SetSpiFlashTestTask(0, 0, 0), CommandSender.Type.Command);
+								conn.SendData(Commands.SetSpiFlashTestTask(0, 0, 0), CommandSender.Type.Command);
 							}
 							else
 							{
@@ -250,7 +249,7 @@ namespace BRALADEX
             this.label2 = new System.Windows.Forms.Label();
             this.buttonQuick = new System.Windows.Forms.Button();
             this.buttonFull = new System.Windows.Forms.Button();
-            this.myProgressBarProg = new Library.View.MyProgressBar();
+            this.myProgressBarProg = new CustomView.ProgressBar();
             this.labelTitle = new System.Windows.Forms.Label();
             this.labelDetail = new System.Windows.Forms.Label();
             this.SuspendLayout();

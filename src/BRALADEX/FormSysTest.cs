@@ -2,8 +2,8 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using Library.Helper;
-using BRALADEX.Command;
-using BRALADEX.Connection;
+using Library.View;
+using MyProgressBar = CustomView.ProgressBar;
 
 namespace BRALADEX
 {
@@ -109,9 +109,9 @@ namespace BRALADEX
                 buttonFull.Text = "STOP";
             }
 
-            var conn = ConnHelper.GetConn();
+            var conn = G.Conn;
 
-            System.ValueTuple<bool, string> ret = await DeviceHelper.SwitchAppWise(2);
+            System.ValueTuple<bool, string> ret = await conn.Helper.SwitchAppWise(2);
             if (!ret.Item1)
             {
                 Toast.Show("FAIL", this, Toast.MsgType.Error);
