@@ -5,6 +5,9 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
+// G.Conn is one link for the whole program, so tests that set it run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BRALADEX.Tests
 {
     /// <summary>
