@@ -16,6 +16,7 @@ namespace BRALADEX
         private Label labelStatus;
         private Label labelDevice;
         private Button buttonTroubleshoot;
+        private Button buttonFirmwareUpdate;
 
         public FormMain()
         {
@@ -109,11 +110,17 @@ namespace BRALADEX
             new FormTroubleshoot().ShowDialog(this);
         }
 
+        private void buttonFirmwareUpdate_Click(object sender, EventArgs e)
+        {
+            new FormFirmwareUpdate().ShowDialog(this);
+        }
+
         private void InitializeComponent()
         {
             this.labelStatus = new Label();
             this.labelDevice = new Label();
             this.buttonTroubleshoot = new Button();
+            this.buttonFirmwareUpdate = new Button();
             this.SuspendLayout();
             this.labelStatus.AutoSize = false;
             this.labelStatus.Location = new Point(20, 15);
@@ -126,10 +133,15 @@ namespace BRALADEX
             this.buttonTroubleshoot.Size = new Size(170, 40);
             this.buttonTroubleshoot.Text = "Troubleshooting";
             this.buttonTroubleshoot.Click += new EventHandler(this.buttonTroubleshoot_Click);
+            this.buttonFirmwareUpdate.Location = new Point(400, 210);
+            this.buttonFirmwareUpdate.Size = new Size(170, 40);
+            this.buttonFirmwareUpdate.Text = "Firmware Update";
+            this.buttonFirmwareUpdate.Click += new EventHandler(this.buttonFirmwareUpdate_Click);
             this.ClientSize = new Size(600, 270);
             this.Controls.Add(this.labelStatus);
             this.Controls.Add(this.labelDevice);
             this.Controls.Add(this.buttonTroubleshoot);
+            this.Controls.Add(this.buttonFirmwareUpdate);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "FormMain";
