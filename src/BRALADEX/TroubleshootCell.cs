@@ -21,10 +21,10 @@ namespace BRALADEX
             this.labelStatus = new Label();
             this.labelMessage = new Label();
             this.labelName.Dock = DockStyle.Top;
-            this.labelName.Height = 24;
+            this.labelName.Height = 20;
             this.labelName.Font = new Font(this.Font, FontStyle.Bold);
             this.labelStatus.Dock = DockStyle.Top;
-            this.labelStatus.Height = 24;
+            this.labelStatus.Height = 20;
             this.labelStatus.Text = "Not Tested";
             this.labelMessage.Dock = DockStyle.Fill;
             this.Controls.Add(this.labelMessage);

@@ -1,0 +1,99 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BRALADEX.Tests
+{
+    /// <summary>
+    /// The test screens of the Troubleshooting Center, driven through their own handlers against
+    /// the device stand-in.
+    /// </summary>
+    public class TroubleshootTests
+    {
+        private static T Field<T>(object form, string name) =>
+            (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+
+        private static void Click(object form, string handler, object sender = null) =>
+            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new[] { sender, EventArgs.Empty });
+
+        /// <summary>
+        /// The handlers' awaits come back through the forms' message loop, so it is run here.
+        /// </summary>
+        private static void Pump(Func<bool> until, int timeout)
+        {
+            var sw = System.Diagnostics.Stopwatch.StartNew();
+            while (!until() && sw.ElapsedMilliseconds < timeout)
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(until());
+        }
+
+        private static Label WaitForResult(TroubleshootCellForm form, int timeout)
+        {
+            var status = form.GetResult().status;
+            Pump(() => status.Text == "PASS" || status.Text == "FAIL", timeout);
+            return status;
+        }
+
+        [Theory]
+        [InlineData(0, "PASS")]
+        [InlineData(1, "FAIL")]
+        public void ConnectionTestPassesOnlyWhenEveryCommandIsEchoed(int dropEchoes, string result)
+        {
+            using (var link = new DeviceLink())
+            using (var form = new FormConnTest())
+            {
+                link.Stub.DropEchoes = dropEchoes;
+                Field<TextBox>(form, "textBoxTime").Text = "1";
+                Click(form, "buttonStart_Click");
+                var status = WaitForResult(form, 15000);
+                Assert.Equal(result, status.Text);
+                Assert.Equal(dropEchoes == 0 ? Color.Green : Color.Red, status.ForeColor);
+                var counts = Regex.Match(form.GetResult().message.Text, @"Send:(\d+)\nReceived:(\d+)");
+                Assert.Equal(dropEchoes, int.Parse(counts.Groups[1].Value) - int.Parse(counts.Groups[2].Value));
+            }
+        }
+
+        [Theory]
+        [InlineData(0, "PASS", "524288 Bytes Test OK")]
+        [InlineData(-2, "FAIL", "fail at 262144(write fail)")]
+        public void QuickStorageTestShowsTheDeviceResult(int deviceResult, string result, string detail)
+        {
+            using (var link = new DeviceLink())
+            using (var form = new FormStorageTest())
+            {
+                link.Stub.SpiFlashTestResult = deviceResult;
+                var read = link.Conn.Helper.ReadSystemAll();
+                Pump(() => read.IsCompleted && read.Result, 3000);
+                Click(form, "OnButtonClick", Field<Button>(form, "buttonQuick"));
+                var status = WaitForResult(form, 10000);
+                Assert.Equal(result, status.Text);
+                Assert.Equal(detail, form.GetResult().message.Text);
+                Assert.Equal((int)Device.AppIndex.BRALADEX, link.Stub.CurrentApp);
+            }
+        }
+
+        [Fact]
+        public void MotionTestSendsTheJogLineInTheGrblApp()
+        {
+            using (var link = new DeviceLink())
+            using (var form = new FormMotorTest())
+            {
+                Click(form, "FormDemo_Load");
+                Pump(() => link.Stub.GcodeLines.Contains("$X"), 5000);
+                Field<TextBox>(form, "textBoxXY").Text = "5";
+                Click(form, "button_Click", Field<Button>(form, "buttonX2"));
+                Pump(() => link.Stub.GcodeLines.LastOrDefault() == "G91 G0 X-5", 2000);
+                Assert.Equal((int)Device.AppIndex.GRBL, link.Stub.CurrentApp);
+                Assert.Equal("Test Count\n1", form.GetResult().message.Text);
+            }
+        }
+    }
+}
