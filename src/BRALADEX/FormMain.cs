@@ -15,6 +15,7 @@ namespace BRALADEX
     {
         private Label labelStatus;
         private Label labelDevice;
+        private Button buttonConnBridge;
 
         public FormMain()
         {
@@ -103,10 +104,16 @@ namespace BRALADEX
             }
         }
 
+        private void buttonConnBridge_Click(object sender, EventArgs e)
+        {
+            new FormConnBridge().ShowDialog(this);
+        }
+
         private void InitializeComponent()
         {
             this.labelStatus = new Label();
             this.labelDevice = new Label();
+            this.buttonConnBridge = new Button();
             this.SuspendLayout();
             this.labelStatus.AutoSize = false;
             this.labelStatus.Location = new Point(20, 15);
@@ -115,9 +122,14 @@ namespace BRALADEX
             this.labelDevice.AutoSize = false;
             this.labelDevice.Location = new Point(20, 60);
             this.labelDevice.Size = new Size(560, 140);
+            this.buttonConnBridge.Location = new Point(210, 210);
+            this.buttonConnBridge.Size = new Size(170, 40);
+            this.buttonConnBridge.Text = "Connection Bridge";
+            this.buttonConnBridge.Click += new EventHandler(this.buttonConnBridge_Click);
             this.ClientSize = new Size(600, 270);
             this.Controls.Add(this.labelStatus);
             this.Controls.Add(this.labelDevice);
+            this.Controls.Add(this.buttonConnBridge);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "FormMain";

@@ -120,6 +120,9 @@ namespace BRALADEX
 
 			// Subscribed last, so host bytes only start flowing once the device path is ready.
 			this.vsp.DataReceived += this.OnVspDataReceived;
+			// Mono never raises DataReceived, so there a loop reads the port until Stop.
+			if (Type.GetType("Mono.Runtime") != null)
+				Task.Run(() => { while (!this.requestStop) { if (this.vsp.BytesToRead > 0) this.OnVspDataReceived(this.vsp, null); else Thread.Sleep(10); } });
 
 			return (true, "");
 		}
