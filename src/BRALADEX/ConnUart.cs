@@ -30,6 +30,7 @@ namespace BRALADEX
         private readonly log4net.ILog log = Library.Helper.LogHelper.GetLogger("ConnUart");
         private Action<byte[]> OnDataReceived;
         private MySerial serial;
+        private Thread reader;
         private CommandSender sender;
         private CommandPicker picker;
         private CommandResolver resolver;
@@ -86,7 +87,8 @@ namespace BRALADEX
                 return (false, $"Open port {port} failed:{ex.Message}");
             }
             serial = s;
-            new Thread(() => ReadLoop(s)) { IsBackground = true, Name = "ConnUart-Rx" }.Start();
+            reader = new Thread(() => ReadLoop(s)) { IsBackground = true, Name = "ConnUart-Rx" };
+            reader.Start();
 
             var update = Device.verify.update;
             picker.RecordRestart();
@@ -191,6 +193,10 @@ namespace BRALADEX
         {
             var s = serial;
             serial = null;
+            // The read thread leaves within its read timeout; closing the port under it lets Mono
+            // read a reused file handle, such as the next port's.
+            if (reader != Thread.CurrentThread)
+                reader?.Join();
             try
             {
                 s?.Close();

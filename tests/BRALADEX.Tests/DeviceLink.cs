@@ -5,6 +5,9 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
+// G.Conn is one for the whole program, so tests that set it must not overlap.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace BRALADEX.Tests
 {
     /// <summary>
