@@ -15,6 +15,7 @@ namespace BRALADEX
     {
         private Label labelStatus;
         private Label labelDevice;
+        private Button buttonFirmwareUpdate;
         private Button buttonConnBridge;
 
         public FormMain()
@@ -104,6 +105,11 @@ namespace BRALADEX
             }
         }
 
+        private void buttonFirmwareUpdate_Click(object sender, EventArgs e)
+        {
+            new FormFirmwareUpdate().ShowDialog(this);
+        }
+
         private void buttonConnBridge_Click(object sender, EventArgs e)
         {
             new FormConnBridge().ShowDialog(this);
@@ -113,6 +119,7 @@ namespace BRALADEX
         {
             this.labelStatus = new Label();
             this.labelDevice = new Label();
+            this.buttonFirmwareUpdate = new Button();
             this.buttonConnBridge = new Button();
             this.SuspendLayout();
             this.labelStatus.AutoSize = false;
@@ -122,6 +129,10 @@ namespace BRALADEX
             this.labelDevice.AutoSize = false;
             this.labelDevice.Location = new Point(20, 60);
             this.labelDevice.Size = new Size(560, 140);
+            this.buttonFirmwareUpdate.Location = new Point(400, 210);
+            this.buttonFirmwareUpdate.Size = new Size(170, 40);
+            this.buttonFirmwareUpdate.Text = "Firmware Update";
+            this.buttonFirmwareUpdate.Click += new EventHandler(this.buttonFirmwareUpdate_Click);
             this.buttonConnBridge.Location = new Point(210, 210);
             this.buttonConnBridge.Size = new Size(170, 40);
             this.buttonConnBridge.Text = "Connection Bridge";
@@ -129,6 +140,7 @@ namespace BRALADEX
             this.ClientSize = new Size(600, 270);
             this.Controls.Add(this.labelStatus);
             this.Controls.Add(this.labelDevice);
+            this.Controls.Add(this.buttonFirmwareUpdate);
             this.Controls.Add(this.buttonConnBridge);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;

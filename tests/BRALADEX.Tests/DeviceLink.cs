@@ -5,7 +5,7 @@ using System.IO;
 using System.Threading;
 using Xunit;
 
-// G.Conn is one for the whole program, so tests that set it must not overlap.
+// G.Conn is one link for the whole program, so tests that set it run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BRALADEX.Tests
