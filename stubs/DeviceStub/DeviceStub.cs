@@ -23,7 +23,7 @@ namespace BRALADEX.Stubs
         public string Sn = "BX2026000001";
         public Ver HwVer = new Ver("v1.0.0");
         public int CurrentApp = 1;
-        public Ver[] AppVersions = { new Ver(), new Ver("v1.0.8"), new Ver("v2.2.0"), new Ver("v1.1.0") };
+        public Ver[] AppVersions = { new Ver(), new Ver("v2.2.0"), new Ver("v2.2.0"), new Ver("v1.1.0") };
         public int FlashSize = 8 * 1024 * 1024;
         public bool Homed;
 

@@ -25,13 +25,13 @@ namespace BRALADEX.Tests
                 var device = new Device();
                 device.systemInfo.model = "BRALADEX-L1";
                 device.systemInfo.hw_ver = new Ver("v1.0.0");
-                device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version = new Ver("v1.0.8");
+                device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version = new Ver("v2.2.0");
                 var manager = new FirmwareManager();
                 Assert.True((await manager.GetRemoteFirmwareConfig(server.ListUrl)).Item1);
 
                 // The other model's BRALADEX v3.0.0 and the disabled GRBL v1.2.0 are left out.
                 var list = manager.GetMatchedFirmwareList(device);
-                Assert.Equal(new[] { "v1.0.9" }, Versions(list.sys_list));
+                Assert.Equal(new[] { "v2.2.1" }, Versions(list.sys_list));
                 Assert.Equal(new[] { "v2.3.0" }, Versions(list.braladex_list));
                 Assert.Equal(new[] { "v1.1.1" }, Versions(list.grbl_list));
                 Assert.Equal(new[] { "v1.1.1", "v1.2.0" }, Versions(manager.GetMatchedFirmwareList(device, true).grbl_list));
@@ -42,7 +42,7 @@ namespace BRALADEX.Tests
                 device.systemInfo.hw_ver = new Ver("v2.0.0");
                 Assert.False(FirmwareManager.IsThisFirmwareSuitableForMe(device, fw));
                 device.systemInfo.hw_ver = new Ver("v1.0.0");
-                device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version = new Ver("v2.0.0");
+                device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version = new Ver("v3.0.0");
                 Assert.False(FirmwareManager.IsThisFirmwareSuitableForMe(device, fw));
             }
         }
