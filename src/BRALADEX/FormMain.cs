@@ -17,6 +17,7 @@ namespace BRALADEX
         private Label labelDevice;
         private Button buttonTroubleshoot;
         private Button buttonFirmwareUpdate;
+        private Button buttonConnBridge;
 
         public FormMain()
         {
@@ -115,12 +116,18 @@ namespace BRALADEX
             new FormFirmwareUpdate().ShowDialog(this);
         }
 
+        private void buttonConnBridge_Click(object sender, EventArgs e)
+        {
+            new FormConnBridge().ShowDialog(this);
+        }
+
         private void InitializeComponent()
         {
             this.labelStatus = new Label();
             this.labelDevice = new Label();
             this.buttonTroubleshoot = new Button();
             this.buttonFirmwareUpdate = new Button();
+            this.buttonConnBridge = new Button();
             this.SuspendLayout();
             this.labelStatus.AutoSize = false;
             this.labelStatus.Location = new Point(20, 15);
@@ -137,11 +144,16 @@ namespace BRALADEX
             this.buttonFirmwareUpdate.Size = new Size(170, 40);
             this.buttonFirmwareUpdate.Text = "Firmware Update";
             this.buttonFirmwareUpdate.Click += new EventHandler(this.buttonFirmwareUpdate_Click);
+            this.buttonConnBridge.Location = new Point(210, 210);
+            this.buttonConnBridge.Size = new Size(170, 40);
+            this.buttonConnBridge.Text = "Connection Bridge";
+            this.buttonConnBridge.Click += new EventHandler(this.buttonConnBridge_Click);
             this.ClientSize = new Size(600, 270);
             this.Controls.Add(this.labelStatus);
             this.Controls.Add(this.labelDevice);
             this.Controls.Add(this.buttonTroubleshoot);
             this.Controls.Add(this.buttonFirmwareUpdate);
+            this.Controls.Add(this.buttonConnBridge);
             this.FormBorderStyle = FormBorderStyle.FixedSingle;
             this.MaximizeBox = false;
             this.Name = "FormMain";
