@@ -1,4 +1,3 @@
-using Library.Helper;
 using System;
 using System.Drawing;
 using System.Text;
