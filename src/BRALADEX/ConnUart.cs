@@ -40,6 +40,7 @@ namespace BRALADEX
         public ConnUart()
         {
             sender = new CommandSender(Tx);
+            sender.SetSpeedLimitEnable(true);
             resolver = new CommandResolver(_device);
             picker = new CommandPicker(resolver.ResolveCommand);
             helper = new ConnHelper(this);

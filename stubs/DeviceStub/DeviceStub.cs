@@ -1,6 +1,7 @@
 using Library.Helper;
 using Library.Types;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -37,6 +38,7 @@ namespace BRALADEX.Stubs
 
         private readonly Stream input;
         private readonly Stream output;
+        private readonly BlockingCollection<byte[]> tx = new BlockingCollection<byte[]>();
         private readonly List<byte> rx = new List<byte>();
         private readonly StringBuilder line = new StringBuilder();
         private readonly Dictionary<int, byte> flash = new Dictionary<int, byte>();
@@ -70,8 +72,13 @@ namespace BRALADEX.Stubs
             return thread;
         }
 
+        /// <summary>
+        /// Reads and answers frames; the replies go out from a thread of their own, as a UART
+        /// reads and writes at once.
+        /// </summary>
         public void Run()
         {
+            new Thread(WriteLoop) { IsBackground = true, Name = "DeviceStub-Tx" }.Start();
             var buf = new byte[4096];
             int n;
             try
@@ -116,10 +123,21 @@ namespace BRALADEX.Stubs
             }
         }
 
-        private void Send(byte[] data)
+        private void Send(byte[] data) => tx.Add(data);
+
+        private void WriteLoop()
         {
-            output.Write(data, 0, data.Length);
-            output.Flush();
+            try
+            {
+                foreach (var data in tx.GetConsumingEnumerable())
+                {
+                    output.Write(data, 0, data.Length);
+                    output.Flush();
+                }
+            }
+            catch (IOException)
+            {
+            }
         }
 
         private void Reply(byte group, byte sub, params byte[][] parts) => Send(Frame(group, sub, Concat(parts)));

@@ -2,6 +2,7 @@ using Library.Helper;
 using System;
 using System.IO.Ports;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -75,6 +76,22 @@ namespace BRALADEX.Tests
             finally
             {
                 field.SetValue(null, random);
+            }
+        }
+
+        [Fact]
+        public void SpeedTestStopsOnItsSecondClick()
+        {
+            using (var link = new DeviceLink())
+            using (var form = new FormConnBridge())
+            {
+                TroubleshootTests.Click(form, "buttonSpeedTest_Click");
+                Assert.True(SpinWait.SpinUntil(() => link.Conn.Stat.RxCnt > 600, 5000));
+                TroubleshootTests.Click(form, "buttonSpeedTest_Click");
+                Thread.Sleep(500);
+                var received = link.Conn.Stat.RxCnt;
+                Thread.Sleep(1000);
+                Assert.Equal(received, link.Conn.Stat.RxCnt);
             }
         }
     }

@@ -20,6 +20,12 @@ namespace BRALADEX.Tests
         public readonly ConnUart Conn = new ConnUart();
         private readonly PtyPair pair = new PtyPair();
 
+        /// <summary>
+        /// Every ConnUart holds a pool thread for its CommandSender's queue, and the tests make many;
+        /// without spare threads the handlers' awaits wait for the pool to grow.
+        /// </summary>
+        static DeviceLink() => ThreadPool.SetMinThreads(64, 64);
+
         public DeviceLink()
         {
             Stub = new DeviceStub(pair.B);

@@ -18,7 +18,7 @@ namespace BRALADEX.Tests
         private static T Field<T>(object form, string name) =>
             (T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
-        private static void Click(object form, string handler, object sender = null) =>
+        internal static void Click(object form, string handler, object sender = null) =>
             form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new[] { sender, EventArgs.Empty });
 
         /// <summary>
