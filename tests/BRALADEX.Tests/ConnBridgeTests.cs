@@ -80,7 +80,7 @@ namespace BRALADEX.Tests
         }
 
         [Fact]
-        public void SpeedTestStopsOnItsSecondClick()
+        public void SpeedTestStopsOnItsSecondClick() => UiThread.Run(() =>
         {
             using (var link = new DeviceLink())
             using (var form = new FormConnBridge())
@@ -93,6 +93,6 @@ namespace BRALADEX.Tests
                 Thread.Sleep(1000);
                 Assert.Equal(received, link.Conn.Stat.RxCnt);
             }
-        }
+        });
     }
 }

@@ -1,7 +1,9 @@
 using BRALADEX.Stubs;
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Xunit;
 
@@ -19,12 +21,6 @@ namespace BRALADEX.Tests
         public readonly DeviceStub Stub;
         public readonly ConnUart Conn = new ConnUart();
         private readonly PtyPair pair = new PtyPair();
-
-        /// <summary>
-        /// Every ConnUart holds a pool thread for its CommandSender's queue, and the tests make many;
-        /// without spare threads the handlers' awaits wait for the pool to grow.
-        /// </summary>
-        static DeviceLink() => ThreadPool.SetMinThreads(64, 64);
 
         public DeviceLink()
         {
@@ -68,6 +64,37 @@ namespace BRALADEX.Tests
         {
             socat.Kill();
             holder.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// Mono's WindowsFormsSynchronizationContext posts every await to the thread that made the
+    /// first control, so the tests that drive forms all run on this one thread. Each starts without
+    /// that context, as on a test thread of its own, so DeviceLink's blocking connect can finish.
+    /// </summary>
+    internal static class UiThread
+    {
+        private static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+
+        static UiThread() => new Thread(() =>
+        {
+            foreach (var action in work.GetConsumingEnumerable())
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+                action();
+            }
+        }) { IsBackground = true }.Start();
+
+        public static void Run(Action test)
+        {
+            Exception error = null;
+            using (var done = new ManualResetEventSlim())
+            {
+                work.Add(() => { try { test(); } catch (Exception ex) { error = ex; } done.Set(); });
+                done.Wait();
+            }
+            if (error != null)
+                ExceptionDispatchInfo.Capture(error).Throw();
         }
     }
 }

@@ -45,7 +45,7 @@ namespace BRALADEX.Tests
         [Theory]
         [InlineData(0, "PASS")]
         [InlineData(1, "FAIL")]
-        public void ConnectionTestPassesOnlyWhenEveryCommandIsEchoed(int dropEchoes, string result)
+        public void ConnectionTestPassesOnlyWhenEveryCommandIsEchoed(int dropEchoes, string result) => UiThread.Run(() =>
         {
             using (var link = new DeviceLink())
             using (var form = new FormConnTest())
@@ -59,12 +59,12 @@ namespace BRALADEX.Tests
                 var counts = Regex.Match(form.GetResult().message.Text, @"Send:(\d+)\nReceived:(\d+)");
                 Assert.Equal(dropEchoes, int.Parse(counts.Groups[1].Value) - int.Parse(counts.Groups[2].Value));
             }
-        }
+        });
 
         [Theory]
         [InlineData(0, "PASS", "524288 Bytes Test OK")]
         [InlineData(-2, "FAIL", "fail at 262144(write fail)")]
-        public void QuickStorageTestShowsTheDeviceResult(int deviceResult, string result, string detail)
+        public void QuickStorageTestShowsTheDeviceResult(int deviceResult, string result, string detail) => UiThread.Run(() =>
         {
             using (var link = new DeviceLink())
             using (var form = new FormStorageTest())
@@ -78,10 +78,10 @@ namespace BRALADEX.Tests
                 Assert.Equal(detail, form.GetResult().message.Text);
                 Assert.Equal((int)Device.AppIndex.BRALADEX, link.Stub.CurrentApp);
             }
-        }
+        });
 
         [Fact]
-        public void MotionTestSendsTheJogLineInTheGrblApp()
+        public void MotionTestSendsTheJogLineInTheGrblApp() => UiThread.Run(() =>
         {
             using (var link = new DeviceLink())
             using (var form = new FormMotorTest())
@@ -94,6 +94,42 @@ namespace BRALADEX.Tests
                 Assert.Equal((int)Device.AppIndex.GRBL, link.Stub.CurrentApp);
                 Assert.Equal("Test Count\n1", form.GetResult().message.Text);
             }
-        }
+        });
+
+        [Fact]
+        public void TroubleshootingCenterShowsTheDeviceInTheBraladexApp() => UiThread.Run(() =>
+        {
+            var checks = G.DoNotCheckConnection;
+            using (var link = new DeviceLink())
+            using (var form = new FormTroubleshoot())
+            {
+                link.Stub.AppVersions[2] = new Library.Types.Ver("v2.3.0");
+                form.Show();
+                Pump(() => Field<Label>(form, "labelLaserStatus").Text.Contains("Temperature:35.4C"), 5000);
+                Assert.Equal((int)Device.AppIndex.BRALADEX, link.Stub.CurrentApp);
+                Assert.Equal(checks + 1, G.DoNotCheckConnection);
+                var info = Field<Label>(form, "labelInfo").Text;
+                foreach (var line in new[] { "Model: BRALADEX-L1", "SN: BX2026000001", "SYS Version: v2.2.0", "BRALADEX Version: v2.3.0", "GRBL Version: v1.1.0" })
+                    Assert.Contains(line, info);
+                Assert.Contains("Laser Connected: YES\n    Limit Switch: NO", Field<Label>(form, "labelFlags").Text);
+                form.Close();
+                Assert.Equal(checks, G.DoNotCheckConnection);
+            }
+        });
+
+        [Fact]
+        public void HomingTestHomesInTheGrblApp() => UiThread.Run(() =>
+        {
+            using (var link = new DeviceLink())
+            using (var form = new FormHomingTest())
+            {
+                Click(form, "buttonStart_Click");
+                var status = WaitForResult(form, 5000);
+                Assert.Equal("PASS", status.Text);
+                Assert.Equal("Homed: YES", form.GetResult().message.Text);
+                Assert.Contains("$H", link.Stub.GcodeLines);
+                Assert.Equal((int)Device.AppIndex.GRBL, link.Stub.CurrentApp);
+            }
+        });
     }
 }
