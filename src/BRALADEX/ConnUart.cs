@@ -129,7 +129,7 @@ namespace BRALADEX
         }
 
         /// <summary>
-        /// A serial port takes status queries as fast as they come, so this sends at once.
+        /// A serial port takes status queries as fast as they come, so this queues each one unthrottled.
         /// </summary>
         public void SendDataWithFreqLimit(byte[] data)
         {
