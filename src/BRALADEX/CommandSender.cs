@@ -17,6 +17,8 @@ namespace BRALADEX
 
         Queue<byte[]> qImage = new Queue<byte[]>();
         Queue<byte[]> qCommand = new Queue<byte[]>();
+        // Callers enqueue while the background task dequeues, so both take this lock.
+        readonly object queueLock = new object();
         System.Threading.AutoResetEvent AE = new System.Threading.AutoResetEvent(false);
         private bool requestCancel = false;
         private bool speedLimit = false; // 支援速度要限制
@@ -48,7 +50,7 @@ namespace BRALADEX
                             // remains are still sent, and continue re-checks whether anything is
                             // left.
                             requestCancel = false;
-                            qImage.Clear();
+                            lock (queueLock) { qImage.Clear(); }
                             continue;
                         }
                         int completeLength = 40;
@@ -70,7 +72,7 @@ namespace BRALADEX
                             {
                                 // Commands are taken before image data, so a command can slip in
                                 // between two image chunks.
-                                req = qCommand.Count > 0 ? qCommand.Dequeue() : qImage.Dequeue();
+                                lock (queueLock) { req = qCommand.Count > 0 ? qCommand.Dequeue() : qImage.Dequeue(); }
                                 // Null entries are skipped without touching the chunk.
                                 if (req == null) { continue; }
                             }
@@ -116,10 +118,14 @@ namespace BRALADEX
             // Without the speed limit, data goes out at once on the caller's thread, in one piece
             // and unqueued.
             if (!speedLimit) { Tx(data); return; } // 若支援速度限制的寫法,則此步驟略過
-            if (type == Type.Command) { qCommand.Enqueue(data); }
-            if (type == Type.ImageData) { qImage.Enqueue(data); }
-            AE.Set();
+            lock (queueLock)
+            {
+                if (type == Type.Command) { qCommand.Enqueue(data); }
+                if (type == Type.ImageData) { qImage.Enqueue(data); }
+            }
+            // Set before the wake-up, so the worker's clearing after it drains always comes later.
             Sending = true;
+            AE.Set();
         }
 
         /// <summary>

@@ -25,6 +25,7 @@ namespace BRALADEX
         private long txLast, rxLast;
         private Task taskCreatError;
         private CancellationTokenSource source;
+        private CancellationTokenSource sourceSpeedTest;
         private Task taskSpeedTest;
         GrblCommWorker worker= new GrblCommWorker();
         /// <summary>
@@ -116,6 +117,8 @@ namespace BRALADEX
         {
             FormHelper.ShowAllHidenForm();
             FormHelper.RefreshAllFormAndControls();
+            source?.Cancel();
+            sourceSpeedTest?.Cancel();
             await worker.Stop();
         }
         private void FormConnBridge_FormClosed(object sender, FormClosedEventArgs e)
@@ -300,11 +303,11 @@ namespace BRALADEX
         {
             if (taskSpeedTest?.Status == TaskStatus.Running)
             {
-                source.Cancel();
+                sourceSpeedTest.Cancel();
                 return;
             }
 
-            source = new CancellationTokenSource();
+            sourceSpeedTest = new CancellationTokenSource();
             // Each round queues 1000 test commands as image data, then waits for sending to
             // finish; cancellation is checked only while waiting.
             taskSpeedTest = new Task(async () =>
@@ -320,7 +323,7 @@ namespace BRALADEX
                     {
                         Thread.Sleep(8);
 
-                        if (source.Token.IsCancellationRequested)
+                        if (sourceSpeedTest.Token.IsCancellationRequested)
                         {
                             // Cancelling clears the queued test data so it does not keep draining
                             // after the test stops.
@@ -330,7 +333,7 @@ namespace BRALADEX
                         }
                     }
                 }
-            }, source.Token);
+            }, sourceSpeedTest.Token);
 
             taskSpeedTest.Start();
         }

@@ -96,8 +96,7 @@ namespace BRALADEX
 
 				G.Conn.Device.grblCommEx.OnDeviceDataReceived += OnDeviceDataReceived;
 
-				this.taskTxDev = new System.Threading.Tasks.Task(TaskRun);
-				this.taskTxDev.Start();
+				this.taskTxDev = System.Threading.Tasks.Task.Run(TaskRun);
 				this.taskTxVsp = new System.Threading.Tasks.Task(TxToVsp);
 				this.taskTxVsp.Start();
 			}
@@ -237,7 +236,7 @@ namespace BRALADEX
 		/// Sender and supervisor loop. It reconnects, frames outgoing data, polls the device status
 		/// about every 100 ms, and rolls back or re-requests on counter mismatches.
 		/// </summary>
-		private async void TaskRun()
+		private async Task TaskRun()
 		{
 			DateTime lastCorrectTxTime = DateTime.Now;
 			DateTime lastCorrectRxTime = DateTime.Now;
@@ -319,6 +318,8 @@ namespace BRALADEX
 						Stat.ErrorLabel = "Unexpected Exit";
 						Stat.WarningLabel = "Device have restarted, check power.";
 						await Task.Delay(500);
+						// This loop ends here, so Stop must not wait for it.
+						this.taskTxDev = null;
 						await Stop();
 						await Task.Delay(1000);
 						await Start(reliableMode, vsp);
@@ -328,6 +329,7 @@ namespace BRALADEX
 					{
 						this.Stat.ErrorLabel = $"Error Code:[{status.device_tx_error}]";
 						this.Stat.ExitMessage = $"Error happened, Code:[{status.device_tx_error}], try restart your device.";
+						this.taskTxDev = null;
 						await this.Stop();
 						return;
 					}

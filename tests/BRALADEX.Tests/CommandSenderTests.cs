@@ -42,6 +42,22 @@ namespace BRALADEX.Tests
         }
 
         [Fact]
+        public void DataQueuedFromSeveralThreadsIsAllKept()
+        {
+            sender.SendData(Bytes(1, 40), CommandSender.Type.ImageData);
+            Assert.Equal(Bytes(1, 40), Next());            // the worker now waits in Tx
+            System.Threading.Tasks.Parallel.For(0, 8, t =>
+            {
+                for (int i = 0; i < 20000; i++)
+                    sender.SendData(Bytes(2, 1), t % 2 == 0 ? CommandSender.Type.Command : CommandSender.Type.ImageData);
+            });
+            int Queued(string name) => ((System.Collections.Generic.Queue<byte[]>)typeof(CommandSender)
+                .GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(sender)).Count;
+            Assert.Equal((80000, 80000), (Queued("qCommand"), Queued("qImage")));
+            Assert.True(sender.Sending);
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task CancelDropsQueuedImageDataButSendsCommands()
         {
             sender.SendData(Bytes(1, 40), CommandSender.Type.ImageData);

@@ -80,14 +80,45 @@ namespace BRALADEX.Tests
         }
 
         [Fact]
-        public void SpeedTestStopsOnItsSecondClick() => UiThread.Run(() =>
+        public async Task StopWaitsForTheReconnectingLoopSoThatStartRunsOnlyOne()
+        {
+            using (var link = new DeviceLink())
+            using (var pair = new PtyPair())
+            using (var vsp = new SerialPort(pair.B, 115200))
+            {
+                vsp.Open();
+                var worker = new GrblCommWorker();
+                Assert.True((await worker.Start(true, vsp)).Item1);
+                link.Conn.Configure(pair.A + "-unplugged");
+                link.Conn.BreakConnection();
+                Assert.True(SpinWait.SpinUntil(() => worker.Stat.TryReconnectTimes > 0, 3000));
+                await worker.Stop();
+
+                link.Conn.Configure(link.Port);
+                Assert.True((await link.Conn.Connect()).Item1);
+                Assert.True((await worker.Start(true, vsp)).Item1);
+                await Task.Delay(3000);
+                await worker.Stop();
+                Assert.Equal(1, worker.Stat.TryReconnectTimes);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SpeedTestStopsOnItsSecondClickOrWhenTheFormCloses(bool closeForm) => UiThread.Run(() =>
         {
             using (var link = new DeviceLink())
             using (var form = new FormConnBridge())
             {
+                if (closeForm)
+                    form.Show();
                 TroubleshootTests.Click(form, "buttonSpeedTest_Click");
                 Assert.True(SpinWait.SpinUntil(() => link.Conn.Stat.RxCnt > 600, 5000));
-                TroubleshootTests.Click(form, "buttonSpeedTest_Click");
+                if (closeForm)
+                    form.Close();
+                else
+                    TroubleshootTests.Click(form, "buttonSpeedTest_Click");
                 Thread.Sleep(500);
                 var received = link.Conn.Stat.RxCnt;
                 Thread.Sleep(1000);

@@ -21,6 +21,7 @@ namespace BRALADEX.Tests
         public readonly DeviceStub Stub;
         public readonly ConnUart Conn = new ConnUart();
         private readonly PtyPair pair = new PtyPair();
+        public string Port => pair.A;
 
         public DeviceLink()
         {
