@@ -187,6 +187,8 @@ namespace BRALADEX
 
         private void Tx(byte[] data)
         {
+            // Callers send from several threads through the one writer, so each send goes out whole.
+            lock (writer)
             try
             {
                 // Payloads shorter than MTU minus 3 (the ATT write header) go out in one write;
@@ -269,6 +271,11 @@ namespace BRALADEX
             string writeUuid = "0000FFE9-0000-1000-8000-00805F9B34FB";//这是BLE用于写入的特征ID，固定的
             string notifyUuid = "0000FFEA-0000-1000-8000-00805F9B34FB";//这是BLE用于通知的特征ID，固定的
             Windows.Devices.Bluetooth.BluetoothLEDevice bluetoothLeDevice = await Windows.Devices.Bluetooth.BluetoothLEDevice.FromBluetoothAddressAsync(address);
+            // No device answers at this address.
+            if (bluetoothLeDevice == null)
+            {
+                return (false, null, null, null);
+            }
             Windows.Devices.Bluetooth.GenericAttributeProfile.GattSession gattSession = await Windows.Devices.Bluetooth.GenericAttributeProfile.GattSession.FromDeviceIdAsync(bluetoothLeDevice.BluetoothDeviceId);
             var gattServicesResult = await bluetoothLeDevice.GetGattServicesAsync();
             if (gattServicesResult.Status == Windows.Devices.Bluetooth.GenericAttributeProfile.GattCommunicationStatus.Success)
@@ -320,10 +327,12 @@ namespace BRALADEX
             max_mtu = gattSession.MaxPduSize;
             log.Info($"蓝牙 MTU = {max_mtu}");
             Console.WriteLine($"蓝牙 MTU = {max_mtu}");
-            // Both characteristics are needed. The device object is returned even on failure, but
-            // the caller does not store it then.
+            // Both characteristics are needed. On failure the caller does not store the device, so
+            // it is released here with its session.
             if (writingCharacteristic == null || notifyingCharacteristic == null)
             {
+                gattSession.Dispose();
+                bluetoothLeDevice.Dispose();
                 return (false, bluetoothLeDevice, writingCharacteristic, notifyingCharacteristic);
             }
             return (true, bluetoothLeDevice, writingCharacteristic, notifyingCharacteristic);

@@ -127,6 +127,8 @@ namespace BRALADEX {
 
         public static void Set<T>(Setting<T> setting, T value) {
             String key = setting.Key;
+            // The timer serializes the dictionary under the same lock.
+            lock (LockString)
             if (Exist(setting)) {
                 // Setting an unchanged value does not schedule a write.
                 Boolean triggerSave = !Object.Equals(dic[key], value);
@@ -141,6 +143,7 @@ namespace BRALADEX {
         }
 
         public static void Delete<T>(Setting<T> setting) {
+            lock (LockString)
             if (Exist(setting)) {
                 dic.Remove(setting.Key);
                 TriggerSave(setting.Key);

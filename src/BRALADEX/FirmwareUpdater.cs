@@ -87,6 +87,10 @@ namespace BRALADEX
 
 						OnProgressChange?.Invoke($"Connect device faild, msg:{conn_resu.Item2}\n");
 
+						// No connect follows the last try, so it asks for no replug.
+						if (try_time == 3)
+							break;
+
 						// 弹窗提示用户插拔USB
 						// 提示用户拔掉USB
 						var wait = new Library.View.FormWaiting();

@@ -103,7 +103,7 @@ namespace BRALADEX
                                 // A failed write during detection closes the form with
                                 // PORT_CLOSED_AT_DETECTING.
                                 status = STATUS.PORT_CLOSED_AT_DETECTING;
-                                this.Close();
+                                this.BeginInvoke((Action)Close);
                             }
                             Thread.Sleep(10);
                         }
@@ -114,7 +114,7 @@ namespace BRALADEX
                 {
                     // Any failure to set up or open the port closes the form with OPEN_FAILED.
                     status = STATUS.OPEN_FAILED;
-                    this.Close();
+                    this.BeginInvoke((Action)Close);
                 }
 
             }).Start();
@@ -126,26 +126,29 @@ namespace BRALADEX
         /// </summary>
         private void serialPort1_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
+            // Sized once, as more bytes may arrive before the read.
+            int bytesToRead = serialPort1.BytesToRead;
             if (dataReceived == null)
             {
-                dataReceived = new byte[serialPort1.BytesToRead];
-                serialPort1.Read(dataReceived, 0, serialPort1.BytesToRead);
+                dataReceived = new byte[bytesToRead];
+                serialPort1.Read(dataReceived, 0, bytesToRead);
             }
             else
             {
-                byte[] dataCache = new byte[serialPort1.BytesToRead + dataReceived.Length];
+                byte[] dataCache = new byte[bytesToRead + dataReceived.Length];
                 dataReceived.CopyTo(dataCache, 0);
-                serialPort1.Read(dataCache, dataReceived.Length, serialPort1.BytesToRead);
+                serialPort1.Read(dataCache, dataReceived.Length, bytesToRead);
                 dataReceived = dataCache;
             }
 
             if (dataReceived.Contains((byte)0x46) && dataReceived.Contains((byte)0x16))
             {
                 int index0X46 = Array.IndexOf(dataReceived, (byte)0x46);
-                // The last 0x16 ends the frame, so a reply body may contain 0x16. A reply must
-                // start with 46 B9 68 00, whereas sent frames carry 0x6A there.
-                int index0X16 = Array.LastIndexOf(dataReceived, (byte)0x16);//to support defferent length cmd.
-                if (dataReceived[index0X46] == 0x46 && dataReceived[index0X46 + 1] == 0xB9 && dataReceived[index0X46 + 2] == 0x68 && dataReceived[index0X46 + 3] == 0x00)
+                // The length byte after the header counts the frame minus 2, so the frame ends
+                // there even when its body holds 0x16, and it waits until all of it is here. A
+                // reply must start with 46 B9 68 00, whereas sent frames carry 0x6A there.
+                int index0X16 = index0X46 + 4 < dataReceived.Length ? index0X46 + dataReceived[index0X46 + 4] + 1 : dataReceived.Length;//to support defferent length cmd.
+                if (index0X16 < dataReceived.Length && dataReceived[index0X46] == 0x46 && dataReceived[index0X46 + 1] == 0xB9 && dataReceived[index0X46 + 2] == 0x68 && dataReceived[index0X46 + 3] == 0x00)
                 {
                     //receivec a full cmd
                     byte[] cmdArray = new byte[index0X16 - index0X46 + 1];
@@ -370,7 +373,7 @@ namespace BRALADEX
 
                     myProgressBar1.progress++;
                     status = STATUS.ISP_SUCCESS;
-                    Close();
+                    BeginInvoke((Action)Close);
                 }
 
 
@@ -523,7 +526,9 @@ namespace BRALADEX
             if (status == STATUS.AT_ISP)
             {
                 // This is why every failure and success path sets status before calling Close.
+                // The sender threads keep running, as the update goes on.
                 e.Cancel = true;
+                return;
             }
 
             //结束擦除阶段发送0x7F的线程

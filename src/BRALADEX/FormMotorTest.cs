@@ -43,6 +43,7 @@ namespace BRALADEX
                 this.SetLabel(false, "FAIL", msg);
                 ToastEx.Toast(this, "FAIL", ToastType.Error, 1);
                 this.Close();
+                return;
             }
 
             conn.SendData(new byte[] { 0x18 }, CommandSender.Type.Command);

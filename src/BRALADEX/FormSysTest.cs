@@ -133,6 +133,7 @@ namespace BRALADEX
                     Toast.Show("FAIL", this, Toast.MsgType.Error);
                     SetStatus(false, string.Format("FAIL:\nFlash Size:{0}",needTest));
                 }else
+                {
                 while (prog < needTest)
                 {
                     if (RequestStop)
@@ -150,11 +151,11 @@ namespace BRALADEX
                     //fail
                     if (update == conn.Device.braladexWriteFlashStatus.flashTest.update || conn.Device.braladexWriteFlashStatus.flashTest.result != 0)
                         break;
-                    // The percent is computed before prog advances, so it shows the completed
-                    // share. For a quick test with prog = 4096 it gives 409600 / 102400 = 4.
+                    // prog advances first, so the percent shows the confirmed share. For a quick
+                    // test after the first block, prog = 4096 gives 409600 / 102400 = 4.
+                    prog +=testLen;
                     myProgressBarProg.SetProgress(prog * 100 / needTest);
                     SetStatus(null,  string.Format("Testing\n{0}/{1}", prog, needTest));
-                    prog +=testLen;
                 }
 
                 // prog counts only the bytes confirmed before the loop ended, so a cancel reports
@@ -172,13 +173,14 @@ namespace BRALADEX
                 }
                 else if (type == TestType.Quick)
                 {
-                    Toast.Show("Cancel", this, Toast.MsgType.Success);
+                    Toast.Show("PASS", this, Toast.MsgType.Success);
                     SetStatus(true, string.Format("PASS\nQuick Test\n{0} Bytes Test OK", prog));
                 }
                 else if (type == TestType.Full)
                 {
-                    Toast.Show("Cancel", this, Toast.MsgType.Success);
+                    Toast.Show("PASS", this, Toast.MsgType.Success);
                     SetStatus(true, string.Format("PASS\nFull Test\n{0} Bytes Test OK", prog));
+                }
                 }
                 
             }

@@ -77,6 +77,7 @@ namespace BRALADEX
             {
                 this.ShowMessageBox("Read system failed", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 this.Close();
+                return;
             }
 
             var sb = new StringBuilder();

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO.Ports;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -93,6 +94,48 @@ namespace BRALADEX.Tests
                 Pump(() => link.Stub.GcodeLines.LastOrDefault() == "G91 G0 X-5", 2000);
                 Assert.Equal((int)Device.AppIndex.GRBL, link.Stub.CurrentApp);
                 Assert.Equal("Test Count\n1", form.GetResult().message.Text);
+            }
+        });
+
+        [Fact]
+        public void OlderStorageTestFailsOnAFlashSizeOfZero() => UiThread.Run(() =>
+        {
+            using (var link = new DeviceLink())
+            using (var form = new FormSysTest())
+            {
+                link.Stub.FlashSize = 0;
+                var read = link.Conn.Helper.ReadSystemAll();
+                Pump(() => read.IsCompleted && read.Result, 3000);
+                Click(form, "OnButtonClick", Field<Button>(form, "buttonFull"));
+                Pump(() => !Field<bool>(form, "Testing"), 5000);
+                Assert.Equal("FAIL:\nFlash Size:0", form.GetStatus().Text);
+            }
+        });
+
+        [Fact]
+        public void IspDecodesAReplyOnlyWhenAllOfItIsHere() => UiThread.Run(() =>
+        {
+            using (var pair = new PtyPair())
+            using (var device = new SerialPort(pair.B, 115200))
+            using (var form = new FormISP(Point.Empty, new FormISP.IspConfig { portName = pair.A, baudRate = 57600 }))
+            {
+                device.Open();
+                form.Show();
+                Pump(() => form.status == FormISP.STATUS.DETECTING, 3000);
+                // A detection reply of 50 bytes whose body holds the end byte 0x16.
+                var reply = new byte[50];
+                new byte[] { 0x46, 0xB9, 0x68, 0x00, 0x30, 0x50 }.CopyTo(reply, 0);
+                (reply[10], reply[18], reply[19], reply[49]) = (0x16, 0x13, 0x88, 0x16);
+                var port = Field<SerialPort>(form, "serialPort1");
+                foreach (var (from, count) in new[] { (0, 20), (20, 30) })
+                {
+                    device.Write(reply, from, count);
+                    Pump(() => port.BytesToRead == count, 2000);
+                    form.GetType().GetMethod("serialPort1_DataReceived", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { port, null });
+                }
+                Assert.Equal(FormISP.STATUS.AT_ISP, form.status);
+                form.status = FormISP.STATUS.ISP_FAILED;
+                form.Close();
             }
         });
 
