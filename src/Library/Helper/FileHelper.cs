@@ -229,10 +229,17 @@ namespace Library.Helper
                     FileShare.Read | FileShare.Write | FileShare.Delete);
 
                 // The share flags let other processes keep the file open for writing or deleting
-                // while it is read. Any exception yields null instead of throwing, and after the
-                // await the code may resume on a thread-pool thread.
+                // while it is read. Any exception, or a file that ends before its length, yields
+                // null instead of throwing, and after the await the code may resume on a
+                // thread-pool thread. ReadAsync may return fewer bytes than asked, hence the loop.
                 byte[] data = new byte[stream.Length];
-                await stream.ReadAsync(data, 0, data.Length).ConfigureAwait(false);
+                int total = 0;
+                while (total < data.Length)
+                {
+                    int read = await stream.ReadAsync(data, total, data.Length - total).ConfigureAwait(false);
+                    if (read == 0) return null;
+                    total += read;
+                }
                 return data;
             }
             catch
@@ -275,10 +282,9 @@ namespace Library.Helper
         {
             //创建目录
             var dir = Path.GetDirectoryName(filePath);
-            // filePath must contain a directory part; for a bare file name GetDirectoryName
-            // returns an empty string, which CreateDirectory rejects. CreateDirectory builds every
-            // missing level.
-            if (!Directory.Exists(dir))
+            // A bare file name has no directory part (GetDirectoryName returns an empty string)
+            // and needs none. CreateDirectory builds every missing level.
+            if (!string.IsNullOrEmpty(dir) && !Directory.Exists(dir))
                 Directory.CreateDirectory(dir); //创建目录
         }
 
@@ -385,9 +391,9 @@ namespace Library.Helper
             string destinationFileName,
             string destinationBackupFileName)
         {
-            // File.Replace needs destinationFileName to exist and moves the source over it. No
-            // backup is kept because null is passed.
-            await Task.Run(() => File.Replace(sourceFileName, destinationFileName, null));
+            // File.Replace needs destinationFileName to exist and moves the source over it. The
+            // old destination is kept as destinationBackupFileName unless that is null.
+            await Task.Run(() => File.Replace(sourceFileName, destinationFileName, destinationBackupFileName));
         }
 
         public static async Task<(bool ok, string? err)> MoveFileAsync(string sourcePath, string destinationPath)
