@@ -1,6 +1,10 @@
 using Library.Helper;
+using Library.View;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using Xunit;
 
 namespace BRALADEX.Tests
@@ -34,5 +38,26 @@ namespace BRALADEX.Tests
             Assert.Equal("old", File.ReadAllText(backup));
             Directory.Delete(dir, true);
         }
+    }
+
+    public class ToastTests
+    {
+        [Fact]
+        public void ToastShowsTheWholeMessage() => UiThread.Run(() =>
+        {
+            using (var owner = new Form())
+            {
+                owner.Show();
+                ToastEx.Toast(owner, "Test in Progress", ToastType.Warning, 0.1);
+                var toast = Application.OpenForms.Cast<Form>().Last();
+                var label = toast.Controls.OfType<Label>().Single();
+                Assert.True(label.Left >= 0 && label.Right <= toast.Width, $"label {label.Bounds} in a toast {toast.Width} wide");
+                while (!toast.IsDisposed)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(10);
+                }
+            }
+        });
     }
 }

@@ -35,16 +35,14 @@ namespace Library.View
 
             form.Controls.Add(label);
             form.Size = new Size(Math.Max(label.Width + 64, 400), label.Height + 32);
-            // Width is first at least 400 and 64 wider than the text, then capped to the
-            // DPI-scaled 150, so long messages can be clipped.
+            // Width is at least 400 and 64 wider than the text, and never below the DPI-scaled
+            // 150, so the whole message fits.
             int scaledSize = DpiHelper.GetScaledSize(150); // 根据系统DPI缩放值计算后的值
-            // 如果form的宽度大于X，就设置宽度为X
-            if (form.Width > scaledSize)
+            // 如果form的宽度小于X，就设置宽度为X
+            if (form.Width < scaledSize)
             {
                 form.Width = scaledSize;
             }
-            // Centering uses the final form width; if the cap made the form narrower than the
-            // label, X goes negative and both ends are cut.
             label.Location = new Point((form.Width - label.Width) / 2, (form.Height - label.Height) / 2);
             if (type == MsgType.Success)
             {
