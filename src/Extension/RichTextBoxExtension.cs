@@ -13,15 +13,13 @@ namespace Extension
         /// <param name="font">字体</param>
         public static void AppendTextColorful(this RichTextBox rtBox, String text, Color color, Font font)
         {
-            // The caret goes to the end with no selection, so the colour set next applies only to
-            // the appended text.
+            // The caret goes to the end with no selection, so the colour and font set next apply
+            // only to the appended text.
             rtBox.SelectionStart = rtBox.TextLength;
             rtBox.SelectionLength = 0;
             rtBox.SelectionColor = color;
-            rtBox.AppendText(text + "\r\n");
-            // The font is set after appending, so it applies to the next selection, not to this
-            // line.
             rtBox.SelectionFont = font;
+            rtBox.AppendText(text + "\r\n");
         }
 
         public static Font fontOfRichTextBoxRegular = new Font("Courier New", 9, FontStyle.Regular);

@@ -19,9 +19,8 @@ namespace Library.Helper
         {
             try
             {
-                Bitmap image = new Bitmap(fileName);
+                using Bitmap image = new Bitmap(fileName);
                 Bitmap bitmap = new Bitmap(image);
-                image.Dispose();
                 return (true, "", bitmap);
             }
             catch(Exception ex)

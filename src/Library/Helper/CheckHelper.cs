@@ -149,8 +149,9 @@ namespace Library.Helper
         private static void CreateTable(uint ploy)
         {
             // Entry i is the CRC of byte i placed in the top eight bits, after eight shift steps.
-            // For example, table[1] equals the polynomial itself.
-            table = new uint[256];
+            // For example, table[1] equals the polynomial itself. The table is filled before it
+            // is set, so a CRC on another thread never sees it half built.
+            var t = new uint[256];
             for (int i = 0; i < 256; i++)
             {
                 uint crc = (uint)(i << 24);
@@ -165,8 +166,9 @@ namespace Library.Helper
                         crc <<= 1;
                     }
                 }
-                table[i] = crc;
+                t[i] = crc;
             }
+            table = t;
         }
 
         public static string GetFileSHA256(string filePath)

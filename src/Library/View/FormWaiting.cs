@@ -5,7 +5,8 @@ namespace Library.View
 {
     /// <summary>
     /// Modal wait dialog that can be opened and closed from any thread. SetTitle and SetMessage
-    /// change labels directly, so call them on the UI thread.
+    /// change labels directly, so call them on the UI thread. The form is disposed when its dialog
+    /// closes, so each FormWaiting shows once.
     /// </summary>
     public class FormWaiting
     {
@@ -61,12 +62,14 @@ namespace Library.View
         public void ShowDialog()
         {
             form.ShowDialog();
+            form.Dispose();
         }
         public void InvokeShowDialog()
         {
             DispatcherHelper.InvokeOnMainThread(() => 
             {
                 form.ShowDialog();
+                form.Dispose();
             });
         }
         public void BeginShowDialog()
@@ -76,6 +79,7 @@ namespace Library.View
             DispatcherHelper.BeginInvokeOnMainThread(() => 
             {
                 form.ShowDialog();
+                form.Dispose();
             });
         }
         public void BeginClose()
