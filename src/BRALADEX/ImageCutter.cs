@@ -338,13 +338,14 @@ namespace BRALADEX
 
         protected override void OnSizeChanged(EventArgs e)
         {
-            if (bitmapSource == null)
+            if (bitmapSource == null || Width == 0 || Height == 0)
             {
                 return;
             }
 
             // Rebuilds the layout for the new size, which also resets the frame around the whole
-            // picture.
+            // picture. A panel without area, as when its form is minimized, keeps the old layout
+            // until it has a size again.
             LoadImage(bitmapSource);
         }
 
@@ -371,12 +372,14 @@ namespace BRALADEX
             graphics.DrawImage(bitmapSource, new Rectangle(0, 0, rectangle.Width, rectangle.Height), rectangle, GraphicsUnit.Pixel);
             graphics.Dispose();
             Bitmap result = BitmapHelper.RemoveWhiteEdge(bitmap, null, disposeSource, 2);
-            // The images are freed only when a result exists. The fields still point at the freed
-            // bitmaps, so LoadImage must be given a new bitmap before the next paint.
+            // The images are freed only when a result exists. The fields are cleared with them,
+            // so the control paints nothing until LoadImage is given a new bitmap.
             if (result != null && disposeSource)
             {
                 bitmapSource?.Dispose();
                 bitmapBackground?.Dispose();
+                bitmapSource = null;
+                bitmapBackground = null;
             }
 
             return result;

@@ -1,0 +1,27 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using Xunit;
+
+namespace BRALADEX.Tests
+{
+    public class ImageTests
+    {
+        private static Bitmap Filled(int w, int h, Color color)
+        {
+            var bitmap = new Bitmap(w, h, PixelFormat.Format24bppRgb);
+            using (var g = Graphics.FromImage(bitmap))
+                g.Clear(color);
+            return bitmap;
+        }
+
+        [Fact]
+        public void CutterTakesAPanelOfZeroHeight() => UiThread.Run(() =>
+        {
+            using (var cutter = new ImageCutter { Size = new Size(100, 100) })
+            {
+                cutter.LoadImage(Filled(50, 50, Color.Black));
+                cutter.Size = new Size(100, 0);
+            }
+        });
+    }
+}
