@@ -199,6 +199,13 @@ namespace BRALADEX
             }
             image.UnlockBits(data);
             
+            // An all-white image leaves a width or height of zero or less: there is nothing to
+            // keep, so it gives null, and the source is not disposed.
+            if (edge.Width <= 0 || edge.Height <= 0)
+            {
+                return null;
+            }
+
             // A crop that already fits is copied at its own size and never enlarged.
             if (edge.Width <= max_width && edge.Height <= max_height)
             {
@@ -531,7 +538,11 @@ namespace BRALADEX
         public static Bitmap GenerateImageFromString(string Str, Font strFont)
         {
             // A 1x1 bitmap supplies a Graphics object only for measuring the text.
-            SizeF dStringSize = Graphics.FromImage(new Bitmap(1, 1, PixelFormat.Format24bppRgb)).MeasureString(Str, strFont);
+            Bitmap measureImage = new Bitmap(1, 1, PixelFormat.Format24bppRgb);
+            Graphics measure = Graphics.FromImage(measureImage);
+            SizeF dStringSize = measure.MeasureString(Str, strFont);
+            measure.Dispose();
+            measureImage.Dispose();
             Bitmap dImage = new Bitmap(dStringSize.ToSize().Width, dStringSize.ToSize().Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             Graphics draw = Graphics.FromImage(dImage);
 
@@ -540,9 +551,13 @@ namespace BRALADEX
             SolidBrush drawBrush = new SolidBrush(System.Drawing.Color.Black);
             // The offset of 1,2 moves the text slightly inside the measured box.
             draw.DrawString(Str, strFont, drawBrush, 1.0F, 2.0F);
+            drawBrush.Dispose();
+            draw.Dispose();
             // A threshold of 220 turns the anti-aliased grey edges of the glyphs into the darker
             // colour rather than white.
-            return ImageUtil.GetBlackPicture(dImage, 220);
+            Bitmap result = ImageUtil.GetBlackPicture(dImage, 220);
+            dImage.Dispose();
+            return result;
         }
         /// <summary>
         /// 转换格式
@@ -551,7 +566,7 @@ namespace BRALADEX
         {
             Bitmap newBitmap = new Bitmap(oldBitmap.Width, oldBitmap.Height, pixelFormat);
             Graphics draw = Graphics.FromImage(newBitmap);
-            draw.DrawImage(oldBitmap, 0, 0);
+            draw.DrawImage(oldBitmap, 0, 0, oldBitmap.Width, oldBitmap.Height);
             draw.Dispose();
             return newBitmap;
         }

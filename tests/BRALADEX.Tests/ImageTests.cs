@@ -23,5 +23,11 @@ namespace BRALADEX.Tests
                 cutter.Size = new Size(100, 0);
             }
         });
+
+        [Fact]
+        public void TrimmingAnAllWhiteImageGivesNull()
+        {
+            Assert.Null(ImageUtil.RemoveWhiteEdgeAndResize(Filled(20, 10, Color.White), 100, 100, false));
+        }
     }
 }
