@@ -19,12 +19,12 @@ namespace BRALADEX
                     {
                         var beginURL = line.IndexOf("img src=");
                         var endURL = line.IndexOf("\"", beginURL + 9);
-                        var beginKeyword = line.IndexOf("alt=", endURL);
+                        var beginKeyword = endURL == -1 ? -1 : line.IndexOf("alt=", endURL);
                         var endKeyword = line.IndexOf("\"", beginKeyword + 5);
                         if (beginURL != -1 && endURL != -1)
                         {
                             var url = line.Substring(beginURL + 9, endURL - beginURL - 9);
-                            var keyword = beginKeyword == -1 ? "Uncategorized" : line.Substring(beginKeyword + 5, endKeyword - beginKeyword - 5);
+                            var keyword = beginKeyword == -1 || endKeyword == -1 ? "Uncategorized" : line.Substring(beginKeyword + 5, endKeyword - beginKeyword - 5);
                             var filename = path + "\\" + url.Substring(url.LastIndexOf("/") + 1);
                             ImageURL.Add(url);
                             if (ImageCategory.ContainsKey(keyword))

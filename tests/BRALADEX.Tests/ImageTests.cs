@@ -29,5 +29,12 @@ namespace BRALADEX.Tests
         {
             Assert.Null(ImageUtil.RemoveWhiteEdgeAndResize(Filled(20, 10, Color.White), 100, 100, false));
         }
+
+        [Fact]
+        public void ImageTagWrappedAcrossLinesIsSkipped()
+        {
+            var images = new NetImage("<img src=\"a/b.png\"\n<img src=\"a/c.png\n<img src=\"a/d.png\" alt=\"wrapped\n\">", "p");
+            Assert.Equal(new[] { "p\\b.png", "p\\d.png" }, images.ImageCategory["Uncategorized"]);
+        }
     }
 }
