@@ -1,3 +1,5 @@
+using System.Globalization;
+
 namespace BRALADEX 
 {
     /// <summary>
@@ -87,7 +89,7 @@ namespace BRALADEX
             this.Feed = feed;
             // The feed is sent as a bare G1 with F, which changes the modal motion to G1 without
             // moving.
-            string G1Code = string.Format("G1 F{0}\n", feed);
+            string G1Code = string.Format(CultureInfo.InvariantCulture, "G1 F{0}\n", feed);
             return G1Code;
         }
         /// <summary>
@@ -103,8 +105,8 @@ namespace BRALADEX
             string spindleCode;
             // M4 is chosen when power is variable and M3 otherwise; the power itself is always
             // sent as a separate G1 S line.
-            if (VariableSpindle) spindleCode = string.Format("M4\nG1 S{0}\n", SpindleSpeed);
-            else spindleCode = string.Format("M3\nG1 S{0}\n", SpindleSpeed);
+            if (VariableSpindle) spindleCode = string.Format(CultureInfo.InvariantCulture, "M4\nG1 S{0}\n", SpindleSpeed);
+            else spindleCode = string.Format(CultureInfo.InvariantCulture, "M3\nG1 S{0}\n", SpindleSpeed);
             return spindleCode;
         }
         /// <summary>
@@ -121,7 +123,7 @@ namespace BRALADEX
                 // The second axis always goes through the rotary setting, which may write it as Y
                 // or A or rescale it; X is written with at most three decimals, e.g. 12.34567
                 // becomes X12.346.
-                code = string.Format("G0X{0:0.###}{1}", x, this.Rotary.GetCode(y));
+                code = string.Format(CultureInfo.InvariantCulture, "G0X{0:0.###}{1}", x, this.Rotary.GetCode(y));
             }
             else
             {
@@ -131,7 +133,7 @@ namespace BRALADEX
                 double dx = x - this.CurrentX;
                 double dy = y - this.CurrentY;
                 code = "G0";
-                if (dx != 0) code += string.Format("X{0:0.###}", dx);
+                if (dx != 0) code += string.Format(CultureInfo.InvariantCulture, "X{0:0.###}", dx);
                 if (dy != 0) code += this.Rotary.GetCode(dy);
             }
             this.CurrentX = x;
@@ -150,11 +152,11 @@ namespace BRALADEX
             string code;
             if (this.AbsoluteMode)
             {
-                code = string.Format("G1X{0:0.###}{1}", x, this.Rotary.GetCode(y));
+                code = string.Format(CultureInfo.InvariantCulture, "G1X{0:0.###}{1}", x, this.Rotary.GetCode(y));
                 // -1 is the sentinel for "no power given", so no S word is written and the
                 // controller keeps its last power; any other value, including 0, is rounded to a
                 // whole number.
-                if(s != -1) code += string.Format("S{0:0}", s);
+                if(s != -1) code += string.Format(CultureInfo.InvariantCulture, "S{0:0}", s);
             }
             else
             {
@@ -163,9 +165,9 @@ namespace BRALADEX
                 // still advances to the absolute target.
                 double dx = x - this.CurrentX, dy = y - this.CurrentY;
                 code = "G1";
-                if (dx != 0) code += string.Format("X{0:0.###}", dx);
+                if (dx != 0) code += string.Format(CultureInfo.InvariantCulture, "X{0:0.###}", dx);
                 if (dy != 0) code += this.Rotary.GetCode(dy);
-                if (s != -1) code += string.Format("S{0:0}", s);
+                if (s != -1) code += string.Format(CultureInfo.InvariantCulture, "S{0:0}", s);
             }
             this.CurrentX = x;
             this.CurrentY = y;

@@ -71,11 +71,11 @@ namespace BRALADEX
         {
             // A disabled rotary always emits a Y word with the value unchanged.
             if (!Enable)
-                return $"Y{GetValue(value):0.###}";
+                return FormattableString.Invariant($"Y{GetValue(value):0.###}");
             if (Output == RotaryOutput.A)
-                return $"A{GetValue(value):0.###}";
+                return FormattableString.Invariant($"A{GetValue(value):0.###}");
             if (Output == RotaryOutput.Y || Output == RotaryOutput.Z)
-                return $"{Output}{GetValue(value):0.###}";
+                return FormattableString.Invariant($"{Output}{GetValue(value):0.###}");
             return "";
         }
     }

@@ -1,5 +1,7 @@
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
+using System.Threading;
 using Xunit;
 
 namespace BRALADEX.Tests
@@ -35,6 +37,22 @@ namespace BRALADEX.Tests
         {
             var images = new NetImage("<img src=\"a/b.png\"\n<img src=\"a/c.png\n<img src=\"a/d.png\" alt=\"wrapped\n\">", "p");
             Assert.Equal(new[] { "p\\b.png", "p\\d.png" }, images.ImageCategory["Uncategorized"]);
+        }
+
+        [Fact]
+        public void GcodeUsesPointsWhateverTheCulture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var outputer = new GcodeOutputer(new RotarySetting());
+                Assert.Equal("G0X1.5Y2.25\n", outputer.G0(1.5, 2.25));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
     }
 }
