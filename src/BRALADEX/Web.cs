@@ -16,11 +16,11 @@ namespace BRALADEX
             {
                 String content = "";
 
-                WebClient client = new WebClient();
-                System.IO.Stream webpage = client.OpenRead(url);
+                using WebClient client = new WebClient();
+                using System.IO.Stream webpage = client.OpenRead(url);
 
                 // The stream is decoded as UTF-8 whatever charset the server declares.
-                System.IO.StreamReader reader = new System.IO.StreamReader(webpage, System.Text.Encoding.UTF8);
+                using System.IO.StreamReader reader = new System.IO.StreamReader(webpage, System.Text.Encoding.UTF8);
                 content = reader.ReadToEnd();
                 webpage.Close();
 
