@@ -74,7 +74,8 @@ namespace BRALADEX
 
                 var b = File.ReadAllBytes(fileName);
                 var checkBRALADEX = Encoding.ASCII.GetString(b, b.Length - 4, 4);
-                if (checkBRALADEX == "BRALADEX")
+                // The writer keeps only the first four bytes of the marker.
+                if (checkBRALADEX == "BRAL")
                 {
                     if (b[b.Length - 5] > 1)
                     {

@@ -36,6 +36,7 @@ namespace BRALADEX
 
             MemoryStream ms = new MemoryStream();
             resultBitmap.Save(ms, ImageFormat.Png);
+            resultBitmap.Dispose();
 
             byte[] gcodeBytes = GcodeUtil.GetBytesFromSegment(list);
 
@@ -81,7 +82,8 @@ namespace BRALADEX
 
             byte[] bs = File.ReadAllBytes(fileName);
             string logo = Encoding.ASCII.GetString(bs, (int)bs.Length - 4, 4);
-            if (logo.Equals("BRALADEX"))
+            // The writer keeps only the first four bytes of the marker.
+            if (logo.Equals("BRAL"))
             {
                 if (bs[bs.Length - 5] > 1)
                 {
