@@ -94,8 +94,8 @@ namespace BRALADEX
             bool isRelativeMove = false;
             // Position before the first move is the origin.
             PointF startPoint = new Point(0, 0);
-            // TYPE is kept across lines, so a line with only coordinates repeats the previous G
-            // command (modal behaviour).
+            // TYPE is kept across lines, so a line with only coordinates repeats the previous
+            // G0 to G3 command (modal behaviour).
             int TYPE = 0;
             float x = 0, y = 0, deltaI = 0, deltaJ = 0;
             for (int i = 0; i < gLines.Count(); i++)
@@ -116,9 +116,24 @@ namespace BRALADEX
                     int IIndex = gLine.IndexOf("I");
                     int JIndex = gLine.IndexOf("J");
                     float valueX = 0, valueY = 0;
-                    if (gIndex != -1)
+                    // The first of G0 to G3 on the line sets TYPE; a G90 or G91 before it is kept in
+                    // mode and a word such as G21 is passed over. A line with G words but no motion
+                    // word does not move, so TYPE stays for the coordinate lines after a lone G90,
+                    // and G90G0X10 still moves.
+                    int mode = -1;
+                    bool move = gIndex == -1;
+                    for (int g = gIndex; g != -1 && !move; g = gLine.IndexOf("G", g + 1))
                     {
-                        TYPE = CutIntFromString(bytes, gIndex + 1);
+                        int code = CutIntFromString(bytes, g + 1);
+                        if (code <= 3)
+                        {
+                            TYPE = code;
+                            move = true;
+                        }
+                        if (code == 90 || code == 91)
+                        {
+                            mode = code;
+                        }
                     }
                     if (xIndex != -1)
                     {
@@ -154,11 +169,11 @@ namespace BRALADEX
                     if (TYPE != -1)
                     {
                         // A rapid move only relocates the start point and produces no segment.
-                        if (TYPE == 0)
+                        if (move && TYPE == 0)
                         {
                             startPoint = new PointF(x, y);
                         }
-                        if (TYPE == 1)
+                        if (move && TYPE == 1)
                         {
                             var end = new PointF(x, y);
                             result.Add(new Line(startPoint, end));
@@ -166,7 +181,7 @@ namespace BRALADEX
                         }
                         // The centre is start plus (I, J). The argument order differs from G3 so
                         // that the clockwise arc is swept from end to start.
-                        if (TYPE == 2)
+                        if (move && TYPE == 2)
                         {
                             var ArcControl = new PointF(startPoint.X + deltaI, startPoint.Y + deltaJ);
                             var end = new PointF(x, y);
@@ -174,7 +189,7 @@ namespace BRALADEX
                             result.Add(arc);
                             startPoint = end;
                         }
-                        if (TYPE == 3)
+                        if (move && TYPE == 3)
                         {
                             var ArcControl = new PointF(startPoint.X + deltaI, startPoint.Y + deltaJ);
                             var end = new PointF(x, y);
@@ -184,11 +199,11 @@ namespace BRALADEX
                         }
                         // G90 and G91 switch mode for later lines only; coordinates on this same
                         // line were already applied under the old mode.
-                        if (TYPE == 90)
+                        if (mode == 90)
                         {
                             isRelativeMove = false;
                         }
-                        if (TYPE == 91)
+                        if (mode == 91)
                         {
                             isRelativeMove = true;
                         }
@@ -463,7 +478,7 @@ namespace BRALADEX
         /// <summary>
         /// P0 is the centre; the radius is |P0P1|. Angles are in degrees, measured from +X
         /// (reference point (100,0)) and taken into 0..360 when the Y is below the centre. The
-        /// sweep runs from P1 to P2, adding 360 when needed, so it always lies between 0 and 360.
+        /// sweep runs from P1 to P2, adding 360 when needed, so it lies above 0 and up to 360.
         /// Coincident points give NaN angles.
         /// </summary>
         public static Arc GetArcFromThreePoint(PointF P0, PointF P1, PointF P2, bool reverseArc = false)
@@ -497,7 +512,8 @@ namespace BRALADEX
             if (P2.Y < P0.Y)
                 S2 = S2 + (180.0 - S2) * 2.0;
 
-            if (S2 < S1)
+            // Equal angles mean that the end is the start: a full circle.
+            if (S2 <= S1)
                 S2 = S2 + 360;
 
             float startAngle = (float)S1;
