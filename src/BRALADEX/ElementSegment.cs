@@ -19,7 +19,7 @@ namespace BRALADEX
 
         /// <summary>
         /// WorkR starts equal to the source bounding box, so the initial scale is 1; an empty list
-        /// or zero-width area makes later zoom divide by zero.
+        /// makes later zoom divide by zero.
         /// </summary>
         public ElementSegment(List<Segment> segments)
         {
@@ -31,9 +31,10 @@ namespace BRALADEX
         public override void Draw(Graphics g, double zoom, PointF offset)
         {
             UpdatePaintR(zoom, offset);
-            // Zoom is recomputed from the on-screen rectangle; width alone sets it, so height is
-            // assumed to scale by the same factor.
-            zoom = PaintR.Width / SegmentsArea.Width;
+            // Zoom is recomputed from the on-screen rectangle; width sets it, so height is assumed
+            // to scale by the same factor. Segments that are all vertical have no width, and then
+            // height sets it.
+            zoom = SegmentsArea.Width != 0 ? PaintR.Width / SegmentsArea.Width : PaintR.Height / SegmentsArea.Height;
 
             GraphicsState gs = g.Save();
 
@@ -107,7 +108,7 @@ namespace BRALADEX
             writer.Write(string.Format("G1 F{0}\n", outPara.Feed));
 
             // Example: source 200 wide placed into WorkR 100 wide gives zoom 0.5.
-            double zoom = WorkR.Width / SegmentsArea.Width; //放大倍数
+            double zoom = SegmentsArea.Width != 0 ? WorkR.Width / SegmentsArea.Width : WorkR.Height / SegmentsArea.Height; //放大倍数
 
             // Starts at an impossible point so the first segment always gets a rapid move to its
             // start.

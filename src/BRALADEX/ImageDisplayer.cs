@@ -71,7 +71,11 @@ namespace BRALADEX
 
             // Each level is half the size of the previous one, and integer division drops odd
             // pixels. An image narrower than 8 pixels gives a zero-width level, which the Bitmap
-            // constructor rejects.
+            // constructor rejects. The levels of an earlier picture are freed first.
+            this.bitmap1X?.Dispose();
+            this.bitmap2X?.Dispose();
+            this.bitmap4X?.Dispose();
+            this.bitmap8X?.Dispose();
             this.bitmap1X = new Bitmap(imageW / 1, imageH / 1, System.Drawing.Imaging.PixelFormat.Format16bppRgb555);
             this.bitmap2X = new Bitmap(imageW / 2, imageH / 2, System.Drawing.Imaging.PixelFormat.Format16bppRgb555);
             this.bitmap4X = new Bitmap(imageW / 4, imageH / 4, System.Drawing.Imaging.PixelFormat.Format16bppRgb555);
@@ -200,6 +204,7 @@ namespace BRALADEX
             this.bitmap2X?.Dispose();
             this.bitmap4X?.Dispose();
             this.bitmap8X?.Dispose();
+            this.whiteImage?.Dispose();
             if (control != null)
             {
                 control.MouseWheel -= Control_MouseWheel;
