@@ -13,9 +13,8 @@ namespace TrueTypeText.Outline
         /// </summary>
         public static float FixedToFloat(FIXED val)
         {
-            // The fractional part is divided by 65535, not 65536, so a fract of 0x8000 reads as
-            // about 0.50001 rather than exactly 0.5.
-            return (float)val.value + (float)val.fract / 65535; ;
+            // The fractional part is divided by 65536, so a fract of 0x8000 reads as exactly 0.5.
+            return (float)val.value + (float)val.fract / 65536; ;
         }
 
         /// <summary>
@@ -24,13 +23,13 @@ namespace TrueTypeText.Outline
         public static FIXED FloatToFixed(float val)
         {
             FIXED result = new FIXED();
-            // The cast truncates toward zero, so 1.75 gives value 1 and -1.75 gives value -1.
-            result.value = (short)val;
             //四舍五入
-            Int64 temp = (Int64)Math.Round((val * 65535), MidpointRounding.AwayFromZero);
-            // The fraction is scaled by 65535 to match FixedToFloat; for 1.5, temp is 98303
-            // (rounded from 98302.5) and fract is 98303 % 65535 = 32768.
-            result.fract = (UInt16)(temp % 65535);
+            Int64 temp = (Int64)Math.Round((val * 65536), MidpointRounding.AwayFromZero);
+            // The whole part is taken toward minus infinity and the fraction, scaled by 65536 to
+            // match FixedToFloat, stays positive: 1.75 gives value 1 and fract 49152, -1.75 gives
+            // value -2 and fract 16384.
+            result.value = (short)(temp >> 16);
+            result.fract = (UInt16)(temp & 0xFFFF);
             return result;
         }
 

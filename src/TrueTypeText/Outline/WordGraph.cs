@@ -48,8 +48,8 @@ namespace TrueTypeText.Outline
             IntPtr hdcG = g.GetHdc();
             IntPtr hFont = font.ToHfont();
             // The HFONT has to be selected into the DC before GetGlyphOutline, or the call reads
-            // the DC's current font instead.
-            GdiNativeMethods.SelectObject(hdcG, hFont);
+            // the DC's current font instead. The font it replaces goes back before the delete.
+            IntPtr hOldFont = GdiNativeMethods.SelectObject(hdcG, hFont);
 
             try
             {
@@ -60,9 +60,11 @@ namespace TrueTypeText.Outline
             finally
             {
                 // The HFONT from ToHfont is a separate GDI object that belongs to the caller, so
-                // it is deleted here.
+                // it is deselected and deleted here.
+                GdiNativeMethods.SelectObject(hdcG, hOldFont);
                 GdiNativeMethods.DeleteObject(hFont);
                 g.ReleaseHdc(hdcG);
+                g.Dispose();
             }
         }
 
@@ -96,9 +98,9 @@ namespace TrueTypeText.Outline
                     int polygonHeaderSize = Marshal.SizeOf(typeof(TTPOLYGONHEADER));
                     int polyCurveHeadSize = Marshal.SizeOf(typeof(TTPOLYCURVEHEAD));
                     int pointFXSize = Marshal.SizeOf(typeof(POINTFX));
-                    // The address is narrowed to Int32, so the pointer arithmetic assumes a 32-bit
-                    // process.
-                    int currentBufferOffset = pBuffer.ToInt32();
+                    // The address is kept as Int64, so the pointer arithmetic holds in a 64-bit
+                    // process too.
+                    long currentBufferOffset = pBuffer.ToInt64();
                     int index = 0;
                     //逐字解析缓冲区数据
                     IList<DPolygon> polygons = outline.Polygons;
@@ -217,7 +219,7 @@ namespace TrueTypeText.Outline
             Graphics g = Graphics.FromHwnd(IntPtr.Zero);
             IntPtr hdcG = g.GetHdc();
             IntPtr hFont = font.ToHfont();
-            GdiNativeMethods.SelectObject(hdcG, hFont);
+            IntPtr hOldFont = GdiNativeMethods.SelectObject(hdcG, hFont);
 
             try
             {
@@ -266,8 +268,10 @@ namespace TrueTypeText.Outline
             }
             finally
             {
+                GdiNativeMethods.SelectObject(hdcG, hOldFont);
                 GdiNativeMethods.DeleteObject(hFont);
                 g.ReleaseHdc(hdcG);
+                g.Dispose();
             }
             return bitmap;
         }
