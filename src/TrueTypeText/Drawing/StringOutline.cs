@@ -167,10 +167,9 @@ namespace TrueTypeText.Drawing
                         }
                     }
                 }
-                if (fill)
+                // A character without polygons, such as a space, leaves r null and adds no region.
+                if (fill && r != null)
                 {
-                    // When a character has no polygons, r is still null here, and FillRegion later
-                    // throws on it.
                     regions.Add(r);
                 }
             }
@@ -187,6 +186,7 @@ namespace TrueTypeText.Drawing
                         //默认颜色为黑色
                         g.FillRegion(Brushes.Black, r);
                     }
+                    r.Dispose();
 
                 }
 
@@ -198,6 +198,10 @@ namespace TrueTypeText.Drawing
                 {
                     g.DrawPath(Pens.Black, path);
                 }
+            }
+            foreach (GraphicsPath path in paths)
+            {
+                path.Dispose();
             }
         }
 
