@@ -56,7 +56,7 @@ namespace BRALADEX
             resources.ApplyResources(this.buttonStartStop, "buttonStartStop");
             this.buttonStartStop.Name = "buttonStartStop";
             this.buttonStartStop.UseVisualStyleBackColor = true;
-            this.buttonStartStop.Click += new System.EventHandler(this.buttonAction_Click);
+            this.buttonStartStop.Click += new System.EventHandler(this.buttonStartStop_Click);
             // 
             // linkLabelLightburn
             // 
@@ -105,21 +105,21 @@ namespace BRALADEX
             resources.ApplyResources(this.buttonSimSendError, "buttonSimSendError");
             this.buttonSimSendError.Name = "buttonSimSendError";
             this.buttonSimSendError.UseVisualStyleBackColor = true;
-            this.buttonSimSendError.Click += new System.EventHandler(this.button1_Click);
+            this.buttonSimSendError.Click += new System.EventHandler(this.buttonSimSendError_Click);
             // 
             // buttonSimRxError
             // 
             resources.ApplyResources(this.buttonSimRxError, "buttonSimRxError");
             this.buttonSimRxError.Name = "buttonSimRxError";
             this.buttonSimRxError.UseVisualStyleBackColor = true;
-            this.buttonSimRxError.Click += new System.EventHandler(this.button2_Click);
+            this.buttonSimRxError.Click += new System.EventHandler(this.buttonSimRxError_Click);
             // 
             // buttonSimError
             // 
             resources.ApplyResources(this.buttonSimError, "buttonSimError");
             this.buttonSimError.Name = "buttonSimError";
             this.buttonSimError.UseVisualStyleBackColor = true;
-            this.buttonSimError.Click += new System.EventHandler(this.button3_Click);
+            this.buttonSimError.Click += new System.EventHandler(this.buttonSimError_Click);
             // 
             // label2
             // 
@@ -203,7 +203,7 @@ namespace BRALADEX
             this.ShowIcon = false;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormConnBridge_FormClosing);
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.FormConnBridge_FormClosed);
-            this.Load += new System.EventHandler(this.FormDemo_Load);
+            this.Load += new System.EventHandler(this.FormConnBridge_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
 

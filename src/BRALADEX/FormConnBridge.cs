@@ -46,7 +46,7 @@ namespace BRALADEX
         }
 
         System.Diagnostics.Stopwatch sw=new System.Diagnostics.Stopwatch();
-        private async void FormDemo_Load(object sender, EventArgs e)
+        private async void FormConnBridge_Load(object sender, EventArgs e)
         {
             // This counter is raised on load and lowered only in FormClosed, so every early Close
             // below still balances it.
@@ -126,7 +126,7 @@ namespace BRALADEX
             G.DoNotCheckConnection--;
         }
 
-        private async void buttonAction_Click(object sender, EventArgs e)
+        private async void buttonStartStop_Click(object sender, EventArgs e)
         {
             if (worker.Stat.Running == true)
             {
@@ -222,17 +222,17 @@ namespace BRALADEX
             System.Diagnostics.Process.Start("https://links.vendor.example/bridge");
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void buttonSimSendError_Click(object sender, EventArgs e)
         {
             worker.RequestWriteError = true;
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void buttonSimRxError_Click(object sender, EventArgs e)
         {
             worker.RequestReadError = true;
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private void buttonSimError_Click(object sender, EventArgs e)
         {
             // A second click while the task is running cancels it instead of starting another one.
             if (taskCreatError?.Status == TaskStatus.Running)
