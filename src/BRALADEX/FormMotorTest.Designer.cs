@@ -23,7 +23,7 @@ namespace BRALADEX
         private System.Windows.Forms.Label label5;
         private System.Windows.Forms.Label label6;
         private System.Windows.Forms.Label label7;
-        private System.Windows.Forms.Button button9;
+        private System.Windows.Forms.Button buttonEraseGrblSettings;
 
         protected override void Dispose(bool disposing)
         {
@@ -55,7 +55,7 @@ namespace BRALADEX
             this.label5 = new System.Windows.Forms.Label();
             this.label6 = new System.Windows.Forms.Label();
             this.label7 = new System.Windows.Forms.Label();
-            this.button9 = new System.Windows.Forms.Button();
+            this.buttonEraseGrblSettings = new System.Windows.Forms.Button();
             this.labelTitle = new System.Windows.Forms.Label();
             this.labelDetail = new System.Windows.Forms.Label();
             this.SuspendLayout();
@@ -111,10 +111,10 @@ namespace BRALADEX
             this.label6.Name = "label6";
             resources.ApplyResources(this.label7, "label7");
             this.label7.Name = "label7";
-            resources.ApplyResources(this.button9, "button9");
-            this.button9.Name = "button9";
-            this.button9.UseVisualStyleBackColor = true;
-            this.button9.Click += new System.EventHandler(this.button9_Click);
+            resources.ApplyResources(this.buttonEraseGrblSettings, "buttonEraseGrblSettings");
+            this.buttonEraseGrblSettings.Name = "buttonEraseGrblSettings";
+            this.buttonEraseGrblSettings.UseVisualStyleBackColor = true;
+            this.buttonEraseGrblSettings.Click += new System.EventHandler(this.buttonEraseGrblSettings_Click);
             resources.ApplyResources(this.labelTitle, "labelTitle");
             this.labelTitle.Name = "labelTitle";
             resources.ApplyResources(this.labelDetail, "labelDetail");
@@ -123,7 +123,7 @@ namespace BRALADEX
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
             this.Controls.Add(this.labelTitle);
             this.Controls.Add(this.labelDetail);
-            this.Controls.Add(this.button9);
+            this.Controls.Add(this.buttonEraseGrblSettings);
             this.Controls.Add(this.label7);
             this.Controls.Add(this.label6);
             this.Controls.Add(this.label5);
@@ -147,7 +147,7 @@ namespace BRALADEX
             this.MinimizeBox = false;
             this.Name = "FormMotorTest";
             this.ShowIcon = false;
-            this.Load += new System.EventHandler(this.FormDemo_Load);
+            this.Load += new System.EventHandler(this.FormMotorTest_Load);
             this.ResumeLayout(false);
             this.PerformLayout();
         }

@@ -34,7 +34,7 @@ namespace BRALADEX
         /// The jog buttons send GRBL G-code, so the device must be running the GRBL app before any
         /// button is used.
         /// </summary>
-        async private void FormDemo_Load(object sender, EventArgs e)
+        async private void FormMotorTest_Load(object sender, EventArgs e)
         {
             var conn = G.Conn;
             var (ok, msg) = await conn.Helper.SwitchAppWise((int)Device.AppIndex.GRBL);
@@ -136,7 +136,7 @@ namespace BRALADEX
         /// Order matters: check the link, read the versions, gate on the system version, run the
         /// SYSTEM app for the erase, then return to GRBL so the jog buttons work again.
         /// </summary>
-        async private void button9_Click(object sender, EventArgs e)
+        async private void buttonEraseGrblSettings_Click(object sender, EventArgs e)
         {
             var conn = G.Conn;
 

@@ -87,7 +87,7 @@ namespace BRALADEX.Tests
             using (var link = new DeviceLink())
             using (var form = new FormMotorTest())
             {
-                Click(form, "FormDemo_Load");
+                Click(form, "FormMotorTest_Load");
                 Pump(() => link.Stub.GcodeLines.Contains("$X"), 5000);
                 Field<TextBox>(form, "textBoxXY").Text = "5";
                 Click(form, "button_Click", Field<Button>(form, "buttonX2"));
