@@ -42,7 +42,7 @@ namespace BRALADEX
 		}
 
 
-		private void FormSysTest_Load(object sender, EventArgs e)
+		private void FormStorageTest_Load(object sender, EventArgs e)
 		{
             if (G.Conn.Device.systemAppInfo.apps[1].app_version < new Library.Types.Ver("v2.1.0"))
             {
@@ -217,7 +217,7 @@ namespace BRALADEX
             }
         }
 
-        private void FormSysTest_FormClosing(object sender, FormClosingEventArgs e)
+        private void FormStorageTest_FormClosing(object sender, FormClosingEventArgs e)
         {
             if (Testing)
             {
@@ -303,8 +303,8 @@ namespace BRALADEX
             this.MinimizeBox = false;
             this.Name = "FormStorageTest";
             this.ShowIcon = false;
-            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormSysTest_FormClosing);
-            this.Load += new System.EventHandler(this.FormSysTest_Load);
+            this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.FormStorageTest_FormClosing);
+            this.Load += new System.EventHandler(this.FormStorageTest_Load);
             this.ResumeLayout(false);
         }
         #endregion
