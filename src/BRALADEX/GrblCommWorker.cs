@@ -96,7 +96,7 @@ namespace BRALADEX
 
 				G.Conn.Device.grblCommEx.OnDeviceDataReceived += OnDeviceDataReceived;
 
-				this.taskTxDev = System.Threading.Tasks.Task.Run(TaskRun);
+				this.taskTxDev = System.Threading.Tasks.Task.Run(TxToDev);
 				this.taskTxVsp = new System.Threading.Tasks.Task(TxToVsp);
 				this.taskTxVsp.Start();
 			}
@@ -197,7 +197,7 @@ namespace BRALADEX
 			};
 
 			// A frame whose start position is not the expected rCheck is discarded. The re-read
-			// request in TaskRun then asks the device to resend from rCheck.
+			// request in TxToDev then asks the device to resend from rCheck.
 			if (inEvent.rCheck != this.rCheck)
 			{
 				this.software_rx_error = true;
@@ -236,7 +236,7 @@ namespace BRALADEX
 		/// Sender and supervisor loop. It reconnects, frames outgoing data, polls the device status
 		/// about every 100 ms, and rolls back or re-requests on counter mismatches.
 		/// </summary>
-		private async Task TaskRun()
+		private async Task TxToDev()
 		{
 			DateTime lastCorrectTxTime = DateTime.Now;
 			DateTime lastCorrectRxTime = DateTime.Now;
