@@ -40,17 +40,17 @@ namespace BRALADEX
 			var res = false;
 			foreach (var i in result.sys_list)
 			{
-				if (i.fw_version > device.systemAppInfo.apps[1].app_version)
+				if (i.fw_version > device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version)
 					res = true;
 			}
 			foreach (var i in result.braladex_list)
 			{
-				if (i.fw_version > device.systemAppInfo.apps[2].app_version)
+				if (i.fw_version > device.systemAppInfo.apps[(int)Device.AppIndex.BRALADEX].app_version)
 					res = true;
 			}
 			foreach (var i in result.grbl_list)
 			{
-				if (i.fw_version > device.systemAppInfo.apps[3].app_version)
+				if (i.fw_version > device.systemAppInfo.apps[(int)Device.AppIndex.GRBL].app_version)
 					res = true;
 			}
 			return (true, "ok", res);
@@ -61,7 +61,7 @@ namespace BRALADEX
 			var res = false;
 
 			var model_name = device.ModelName;
-			var app_0_ver = device.systemAppInfo.apps[1].app_version;
+			var app_0_ver = device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version;
 			var hw_ver = device.systemInfo.hw_ver;
 
 			foreach (var md in fw.match_device_list)
@@ -95,11 +95,11 @@ namespace BRALADEX
 				if ((showDisableFw || fw.enable) && (device == null || IsThisFirmwareSuitableForMe(device, fw))
 						|| ignoreAllMatch)
 				{
-					if (fw.fw_id == 1)
+					if (fw.fw_id == (int)Device.AppIndex.SYSTEM)
 						sys_list.Add(fw);
-					if (fw.fw_id == 2)
+					if (fw.fw_id == (int)Device.AppIndex.BRALADEX)
 						braladex_list.Add(fw);
-					if (fw.fw_id == 3)
+					if (fw.fw_id == (int)Device.AppIndex.GRBL)
 						grbl_list.Add(fw);
 				}
 			}

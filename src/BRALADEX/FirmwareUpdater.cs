@@ -237,7 +237,7 @@ namespace BRALADEX
 				Ver sysMin, Ver sysMax, Ver hwMin, Ver hwMax)
 		{
 			// 确保在0区操作
-			var App0Ver = await conn.Helper.SwitchAppWise(1);
+			var App0Ver = await conn.Helper.SwitchAppWise((int)Device.AppIndex.SYSTEM);
 			if (!App0Ver.Item1)
 				return (false, App0Ver.Item2);
 

@@ -58,7 +58,7 @@ namespace BRALADEX
                 return;
             }
 
-            if (G.Conn.Device.systemAppInfo.apps[1].app_version < new Library.Types.Ver("v2.2.0"))
+            if (G.Conn.Device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version < new Library.Types.Ver("v2.2.0"))
             {
                 this.ShowMessageBox( "Please update your firmware to v2.2.0 or higher", "ERROR", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 this.Close();

@@ -44,7 +44,7 @@ namespace BRALADEX
 
 		private void FormStorageTest_Load(object sender, EventArgs e)
 		{
-            if (G.Conn.Device.systemAppInfo.apps[1].app_version < new Library.Types.Ver("v2.1.0"))
+            if (G.Conn.Device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version < new Library.Types.Ver("v2.1.0"))
             {
                 this.ShowMessageBox("Your firmware does not support this test.\nPlease update to the latest firmware.", "Message", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 this.Close();
@@ -113,7 +113,7 @@ namespace BRALADEX
 			{
 				// This must succeed before the test task is sent. On failure the returned message
 				// is shown, or an empty string if it is null.
-				var res_switch = await conn.Helper.SwitchAppWise(2);
+				var res_switch = await conn.Helper.SwitchAppWise((int)Device.AppIndex.BRALADEX);
 				if(res_switch.Item1 == false)
 				{
 					ToastEx.Toast(this, "FAIL", ToastType.Error);
@@ -138,7 +138,7 @@ namespace BRALADEX
 					while (true)
 					{
                         // 强制读更新
-                        conn.SendData(Commands.SystemRead2(new byte[] { 1 }), CommandSender.Type.Command);
+                        conn.SendData(Commands.SystemRead2(new byte[] { Commands.SYS_READ_2_SPI_FLASH_TEST }), CommandSender.Type.Command);
                         await Task.Delay(200);
 						// For example, testFrom 0, now 262144 and testLen 524288 give 50.
 						int percent = (int)((res.now - res.testFrom) * 100 / res.testLen);

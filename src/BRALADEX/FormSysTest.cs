@@ -111,7 +111,7 @@ namespace BRALADEX
 
             var conn = G.Conn;
 
-            System.ValueTuple<bool, string> ret = await conn.Helper.SwitchAppWise(2);
+            System.ValueTuple<bool, string> ret = await conn.Helper.SwitchAppWise((int)Device.AppIndex.BRALADEX);
             if (!ret.Item1)
             {
                 Toast.Show("FAIL", this, Toast.MsgType.Error);

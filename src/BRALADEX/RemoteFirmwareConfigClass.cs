@@ -20,15 +20,15 @@ namespace BRALADEX
 				// fw_type throws here.
 				if (firmwareJson.fw_type.ToLower() == "system")
 				{
-					item.fw_id = 1;
+					item.fw_id = (int)Device.AppIndex.SYSTEM;
 				}
 				if (firmwareJson.fw_type.ToLower() == "braladex")
 				{
-					item.fw_id = 2;
+					item.fw_id = (int)Device.AppIndex.BRALADEX;
 				}
 				if (firmwareJson.fw_type.ToLower() == "grbl")
 				{
-					item.fw_id = 3;
+					item.fw_id = (int)Device.AppIndex.GRBL;
 				}
 				item.fw_version = new Ver(firmwareJson.fw_version);
 				item.bin_url = firmwareJson.bin_url;
