@@ -61,7 +61,7 @@ namespace BRALADEX
 			var res = false;
 
 			var model_name = device.ModelName;
-			var app_0_ver = device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version;
+			var sys_ver = device.systemAppInfo.apps[(int)Device.AppIndex.SYSTEM].app_version;
 			var hw_ver = device.systemInfo.hw_ver;
 
 			foreach (var md in fw.match_device_list)
@@ -72,7 +72,7 @@ namespace BRALADEX
 					var sysMax = new Ver(md.sys_ver_max);
 					var hwMin = new Ver(md.hw_ver_min);
 					var hwMax = new Ver(md.hw_ver_max);
-					if (sysMin <= app_0_ver && app_0_ver <= sysMax && hwMin <= hw_ver && hw_ver <= hwMax)
+					if (sysMin <= sys_ver && sys_ver <= sysMax && hwMin <= hw_ver && hw_ver <= hwMax)
 						res = true;
 				}
 			}

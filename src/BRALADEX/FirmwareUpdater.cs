@@ -237,9 +237,9 @@ namespace BRALADEX
 				Ver sysMin, Ver sysMax, Ver hwMin, Ver hwMax)
 		{
 			// 确保在0区操作
-			var App0Ver = await conn.Helper.SwitchAppWise((int)Device.AppIndex.SYSTEM);
-			if (!App0Ver.Item1)
-				return (false, App0Ver.Item2);
+			var switchRes = await conn.Helper.SwitchAppWise((int)Device.AppIndex.SYSTEM);
+			if (!switchRes.Item1)
+				return (false, switchRes.Item2);
 
 			await Task.Delay(500); // 存在0区成功1区导致无连接
 
