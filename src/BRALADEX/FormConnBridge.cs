@@ -213,8 +213,6 @@ namespace BRALADEX
         RETURN:
             buttonStartStop.Text = "START Connection Bridge";
             checkBoxReliableMode.Enabled = true;
-
-            var ts= DateTime.Now - startTime;
         }
 
         private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)

@@ -103,9 +103,7 @@ namespace BRALADEX
 
 			// This runs in both modes. On failure Stop undoes whatever reliable-mode setup was
 			// already done.
-			var r = await G.Conn.Helper.SwitchAppWise((int)Device.AppIndex.GRBL);
-			bool ok = r.Item1;
-			string msg = r.Item2;
+			var (ok, msg) = await G.Conn.Helper.SwitchAppWise((int)Device.AppIndex.GRBL);
 			if (!ok)
 			{
 				await this.Stop();
