@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Library.Helper;
 using Library.View;
-using MyProgressBar = CustomView.ProgressBar;
 
 namespace BRALADEX
 {
@@ -29,7 +28,7 @@ namespace BRALADEX
 
         private Label labelStatus;
 
-        private MyProgressBar myProgressBarProg;
+        private CustomView.ProgressBar myProgressBarProg;
 
         private Label label2;
 
@@ -244,7 +243,7 @@ namespace BRALADEX
             label1 = new Label();
             buttonQuick = new Button();
             buttonFull = new Button();
-            myProgressBarProg = new MyProgressBar();
+            myProgressBarProg = new CustomView.ProgressBar();
             SuspendLayout();
             // 
             // labelStatus
