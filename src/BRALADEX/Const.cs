@@ -11,7 +11,7 @@ namespace BRALADEX
         /// <summary>
         /// DrawObject选中之后 模型框哪个地方可以拖拽
         /// </summary>
-        public static byte nothingDaggged = 0; //鼠标起始/结束位置不在矩形框内 代表不可拖拽
+        public static byte nothingDragged = 0; //鼠标起始/结束位置不在矩形框内 代表不可拖拽
         /// <summary>
         /// These codes are compared as bytes, so each drag state needs a distinct value.
         /// </summary>
