@@ -51,11 +51,11 @@ namespace BRALADEX
             int index = 0;
             foreach (KeyValuePair<string, string> kvp in Supported)
             {
-                ToolStripMenuItem ToolStripMenuItem = new ToolStripMenuItem(kvp.Value);
+                ToolStripMenuItem item = new ToolStripMenuItem(kvp.Value);
                 // Each lambda captures its own loop variable, so every item reports its own
                 // language code.
-                ToolStripMenuItem.Click += (sender, e) => { OnClick?.Invoke(kvp.Key); };
-                items[index] = ToolStripMenuItem;
+                item.Click += (sender, e) => { OnClick?.Invoke(kvp.Key); };
+                items[index] = item;
                 index++;
             }
             return items;
