@@ -63,7 +63,7 @@ namespace BRALADEX
             resources.ApplyResources(this.linkLabelLightburn, "linkLabelLightburn");
             this.linkLabelLightburn.Name = "linkLabelLightburn";
             this.linkLabelLightburn.TabStop = true;
-            this.linkLabelLightburn.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.linkLabelLightburn.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel_LinkClicked);
             // 
             // labelInfo
             // 
@@ -98,7 +98,7 @@ namespace BRALADEX
             resources.ApplyResources(this.linkLabelReliableMode, "linkLabelReliableMode");
             this.linkLabelReliableMode.Name = "linkLabelReliableMode";
             this.linkLabelReliableMode.TabStop = true;
-            this.linkLabelReliableMode.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
+            this.linkLabelReliableMode.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel_LinkClicked);
             // 
             // buttonSimSendError
             // 

@@ -215,7 +215,7 @@ namespace BRALADEX
             checkBoxReliableMode.Enabled = true;
         }
 
-        private void linkLabel1_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
+        private void linkLabel_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
         {
             System.Diagnostics.Process.Start("https://links.vendor.example/bridge");
         }
