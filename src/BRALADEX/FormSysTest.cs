@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Library.Helper;
 using Library.View;
-using MyProgressBar = CustomView.ProgressBar;
 
 namespace BRALADEX
 {
@@ -29,7 +28,7 @@ namespace BRALADEX
 
         private Label labelStatus;
 
-        private MyProgressBar myProgressBarProg;
+        private CustomView.ProgressBar myProgressBarProg;
 
         private Label label2;
 
@@ -111,7 +110,7 @@ namespace BRALADEX
 
             var conn = G.Conn;
 
-            System.ValueTuple<bool, string> ret = await conn.Helper.SwitchAppWise(2);
+            System.ValueTuple<bool, string> ret = await conn.Helper.SwitchAppWise((int)Device.AppIndex.BRALADEX);
             if (!ret.Item1)
             {
                 Toast.Show("FAIL", this, Toast.MsgType.Error);
@@ -244,7 +243,7 @@ namespace BRALADEX
             label1 = new Label();
             buttonQuick = new Button();
             buttonFull = new Button();
-            myProgressBarProg = new MyProgressBar();
+            myProgressBarProg = new CustomView.ProgressBar();
             SuspendLayout();
             // 
             // labelStatus
