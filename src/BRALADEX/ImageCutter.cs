@@ -66,14 +66,14 @@ namespace BRALADEX
             // Zoom fits the picture into the middle 80% of the panel and is capped at 1.0, so it
             // never enlarges. For example, a 1000x800 panel and a 2000x1000 image give min(0.4,
             // 0.64, 1.0) = 0.4.
-            zoom = MathHelper.Min(new double[] { (double)dispW * 0.8 / (double)imgW, (double)dispH * 0.8 / (double)imgH, 1.0 });
-            int num = (int)((double)imgW * zoom);
-            int num2 = (int)((double)imgH * zoom);
+            zoom = MathHelper.Min(new double[] { dispW * 0.8 / imgW, dispH * 0.8 / imgH, 1.0 });
+            int scaledW = (int)(imgW * zoom);
+            int scaledH = (int)(imgH * zoom);
             // Centres the scaled picture inside the 10% margins. In the example the 800x400
             // picture lands at (100, 200).
-            int x = (int)((double)dispW * 0.1 + ((double)dispW * 0.8 - (double)num) / 2.0);
-            int num3 = (int)((double)dispH * 0.1 + ((double)dispH * 0.8 - (double)num2) / 2.0);
-            rectContent = new Rectangle(x, num3, num, num2);
+            int x = (int)(dispW * 0.1 + (dispW * 0.8 - scaledW) / 2.0);
+            int y = (int)(dispH * 0.1 + (dispH * 0.8 - scaledH) / 2.0);
+            rectContent = new Rectangle(x, y, scaledW, scaledH);
             bitmapBackground = new Bitmap(dispW, dispH);
             Graphics graphics = Graphics.FromImage(bitmapBackground);
             graphics.Clear(Color.White);
@@ -81,7 +81,7 @@ namespace BRALADEX
             graphics.Dispose();
             // The frame starts 2.5% of the panel width outside the picture on every side, 25 px
             // for a 1000 px panel. The vertical margin is also taken from the width.
-            rectCutter = new Rectangle(rectContent.X - (int)((double)dispW * 0.025), rectContent.Y - (int)((double)dispW * 0.025), rectContent.Width + (int)((double)dispW * 0.05), rectContent.Height + (int)((double)dispW * 0.05));
+            rectCutter = new Rectangle(rectContent.X - (int)(dispW * 0.025), rectContent.Y - (int)(dispW * 0.025), rectContent.Width + (int)(dispW * 0.05), rectContent.Height + (int)(dispW * 0.05));
             Invalidate();
         }
 
@@ -172,32 +172,32 @@ namespace BRALADEX
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            int num = Math.Abs(e.Y - rectCutter.Y);
-            int num2 = Math.Abs(e.Y - rectCutter.Bottom);
-            int num3 = Math.Abs(e.X - rectCutter.X);
-            int num4 = Math.Abs(e.X - rectCutter.Right);
+            int distTop = Math.Abs(e.Y - rectCutter.Y);
+            int distBottom = Math.Abs(e.Y - rectCutter.Bottom);
+            int distLeft = Math.Abs(e.X - rectCutter.X);
+            int distRight = Math.Abs(e.X - rectCutter.Right);
             // Edges are hit-tested only while the left button is up, so the grabbed edge stays
             // fixed during a drag. When the frame is under 20 px across, both opposite edges can
             // match, as in "UD". Such keys match no case, so that press neither moves nor resizes.
             if (e.Button != MouseButtons.Left)
             {
                 whichEdges = "";
-                if (num < 10)
+                if (distTop < 10)
                 {
                     whichEdges += "U";
                 }
 
-                if (num2 < 10)
+                if (distBottom < 10)
                 {
                     whichEdges += "D";
                 }
 
-                if (num3 < 10)
+                if (distLeft < 10)
                 {
                     whichEdges += "L";
                 }
 
-                if (num4 < 10)
+                if (distRight < 10)
                 {
                     whichEdges += "R";
                 }
@@ -362,10 +362,10 @@ namespace BRALADEX
             // Maps display pixels back to source pixels by dividing by zoom. At zoom 0.4, a 40 px
             // offset becomes 100 source px. Truncation can lose up to one source pixel on each
             // value.
-            rectangle.X = (int)((double)(rectangle.X - rectContent.X) / zoom);
-            rectangle.Y = (int)((double)(rectangle.Y - rectContent.Y) / zoom);
-            rectangle.Width = (int)((double)rectangle.Width / zoom);
-            rectangle.Height = (int)((double)rectangle.Height / zoom);
+            rectangle.X = (int)((rectangle.X - rectContent.X) / zoom);
+            rectangle.Y = (int)((rectangle.Y - rectContent.Y) / zoom);
+            rectangle.Width = (int)(rectangle.Width / zoom);
+            rectangle.Height = (int)(rectangle.Height / zoom);
             // 24bpp output carries no alpha channel.
             Bitmap bitmap = BitmapHelper.CreatBlankBitmap(rectangle.Width, rectangle.Height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             Graphics graphics = Graphics.FromImage(bitmap);
