@@ -35,14 +35,14 @@ namespace BRALADEX
                         // Weights are 11% blue, 59% green and 30% red. Adding 50 before dividing
                         // by 100 rounds to nearest. Example: R=200, G=100, B=50 gives
                         // (6000+5900+550+50)/100 = 125.
-                        int a = scan0[y * data.Stride + x * 3] * 11;
-                        int c = scan0[y * data.Stride + x * 3 + 1] * 59;
-                        byte b = (byte)((scan0[y * data.Stride + x * 3 + 2] * 30 + c + a + 50) / 100);
+                        int blue = scan0[y * data.Stride + x * 3] * 11;
+                        int green = scan0[y * data.Stride + x * 3 + 1] * 59;
+                        byte gray = (byte)((scan0[y * data.Stride + x * 3 + 2] * 30 + green + blue + 50) / 100);
                         // The same grey value goes into all three channels, so later steps can
                         // read any one channel.
-                        color[y * dstBmpData.Stride + x * 3] = b;
-                        color[y * dstBmpData.Stride + x * 3 + 1] = b;
-                        color[y * dstBmpData.Stride + x * 3 + 2] = b;
+                        color[y * dstBmpData.Stride + x * 3] = gray;
+                        color[y * dstBmpData.Stride + x * 3 + 1] = gray;
+                        color[y * dstBmpData.Stride + x * 3 + 2] = gray;
                     }
                 }
             }
@@ -269,7 +269,7 @@ namespace BRALADEX
                         // Only the first (blue) byte is compared, since the input is expected to
                         // be grey. Pixels above the threshold become white. Other pixels are not
                         // written and keep the new bitmap's initial contents.
-                        if ((int)scan0[p] > (int)threshold)
+                        if (scan0[p] > threshold)
                         {
                             color[p] = 255;
                             color[p + 1] = 255;
@@ -288,7 +288,7 @@ namespace BRALADEX
         /// </summary>
         /// <param name="bitmapGray">灰度图(24位bitmap)</param>
         /// <param name="degree">强度（0-255）</param>
-        public static Bitmap GetShakePicture(Bitmap bitmapGray, byte degree)
+        public static Bitmap GetDitherPicture(Bitmap bitmapGray, byte degree)
         {
             int width = bitmapGray.Width;
             int height = bitmapGray.Height;
@@ -309,7 +309,7 @@ namespace BRALADEX
                     {
                         // Degree brightens every pixel before dithering, capped at 255, so a
                         // higher degree gives a lighter result.
-                        int k = ((int)scan0[i * data.Stride + j * 3]) + degree;
+                        int k = scan0[i * data.Stride + j * 3] + degree;
                         if (k > 255)
                         {
                             dither[j, i] = 255;
@@ -356,9 +356,9 @@ namespace BRALADEX
                         // The error is split as 3/8 down, 3/8 right and 1/4 diagonally. These
                         // weights sum to 1, so average brightness is kept. Values are held as
                         // shorts because accumulated error can go outside 0 to 255.
-                        dither[x, y + 1] = (short)(((int)error) * 3 / 8 + (int)dither[x, y + 1]);
-                        dither[x + 1, y] = (short)(((int)error) * 3 / 8 + (int)dither[x + 1, y]);
-                        dither[x + 1, y + 1] = (short)(((int)error) / 4 + (int)dither[x + 1, y + 1]);
+                        dither[x, y + 1] = (short)(error * 3 / 8 + dither[x, y + 1]);
+                        dither[x + 1, y] = (short)(error * 3 / 8 + dither[x + 1, y]);
+                        dither[x + 1, y + 1] = (short)(error / 4 + dither[x + 1, y + 1]);
                     }
                 }
             }
@@ -370,7 +370,7 @@ namespace BRALADEX
         /// <summary>
         /// 高斯平滑
         /// </summary>
-        public static Bitmap GetGossBypassImage(Bitmap bitmapGray)
+        public static Bitmap GetGaussianSmoothImage(Bitmap bitmapGray)
         {
             int height = bitmapGray.Height;
             int width = bitmapGray.Width;
@@ -562,7 +562,7 @@ namespace BRALADEX
         /// <summary>
         /// 转换格式
         /// </summary>
-        public static Bitmap BitmapPixelFormatConventer(Bitmap oldBitmap, PixelFormat pixelFormat)
+        public static Bitmap BitmapPixelFormatConverter(Bitmap oldBitmap, PixelFormat pixelFormat)
         {
             Bitmap newBitmap = new Bitmap(oldBitmap.Width, oldBitmap.Height, pixelFormat);
             Graphics draw = Graphics.FromImage(newBitmap);
