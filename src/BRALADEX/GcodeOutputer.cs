@@ -89,8 +89,7 @@ namespace BRALADEX
             this.Feed = feed;
             // The feed is sent as a bare G1 with F, which changes the modal motion to G1 without
             // moving.
-            string G1Code = string.Format(CultureInfo.InvariantCulture, "G1 F{0}\n", feed);
-            return G1Code;
+            return string.Format(CultureInfo.InvariantCulture, "G1 F{0}\n", feed);
         }
         /// <summary>
         /// 设置主轴参数
