@@ -21,7 +21,7 @@ namespace BRALADEX
         /// Control points for the curve; GetAreaFromSegmentList ignores Bezier when computing
         /// bounds.
         /// </summary>
-        public List<PointF> Ponits = new List<PointF>();
+        public List<PointF> Points = new List<PointF>();
         public override void Reverse()
         {
         }
