@@ -118,7 +118,7 @@ namespace BRALADEX
             float left = float.MaxValue;
             float top = float.MaxValue;
             float right = float.MinValue;
-            float bootom = float.MinValue;
+            float bottom = float.MinValue;
 
             foreach (Group group in Groups)
             {
@@ -129,12 +129,12 @@ namespace BRALADEX
                         left = Math.Min(left, element.WorkR.X);
                         top = Math.Min(top, element.WorkR.Y);
                         right = Math.Max(right, element.WorkR.Right);
-                        bootom = Math.Max(bootom, element.WorkR.Bottom);
+                        bottom = Math.Max(bottom, element.WorkR.Bottom);
                     }
                 }
             }
 
-            return new RectangleF(left, top, right - left, bootom - top);
+            return new RectangleF(left, top, right - left, bottom - top);
         }
 
         /// <summary>
@@ -180,9 +180,7 @@ namespace BRALADEX
         /// </summary>
         public byte[] OutputGcode(DevicePara devicePara, RotarySetting rotary)
         {
-            Creation creation = this;
-
-            if (creation.Groups.Count == 0)
+            if (Groups.Count == 0)
                 return null;
 
             using (MemoryStream ms = new MemoryStream())
@@ -193,14 +191,14 @@ namespace BRALADEX
                 writer.Write("G00 G17 G40 G21 G54\n");
 
                 #region 添加预览代码
-                string previewGcode = FormPreview.GenPreviewGcode(creation.GetWorkArea(), devicePara, FormPreview.GetPreviewSpeed(), true);
+                string previewGcode = FormPreview.GenPreviewGcode(GetWorkArea(), devicePara, FormPreview.GetPreviewSpeed(), true);
                 writer.Write(previewGcode);
                 #endregion
 
                 bool enableZ = false;
                 // Disabled groups are skipped entirely, including their start/end G-code and M7/M8
                 // commands.
-                foreach (Group group in creation.Groups)
+                foreach (Group group in Groups)
                 {
                     if (group.EnableOutput)
                     {
@@ -485,14 +483,12 @@ namespace BRALADEX
 
         public override void OutputGcode(StreamWriter writer, DevicePara devicePara, OutputPara outPara, RotarySetting rotary)
         {
-            // ✅ Use centralized culture handling
             CultureInfoHelper.SetCurrentThreadCultureInfoToInvariant();
 
-            ElementImage ele = this;
             // One output pixel per scan line. A width of 40 with LineInterval 0.1 gives 400;
             // adding 0.5 rounds to the nearest whole count.
-            int out_width = (int)(ele.WorkR.Width / outPara.LineInterval + 0.5d);
-            int out_height = (int)(ele.WorkR.Height / outPara.LineInterval + 0.5d);
+            int out_width = (int)(WorkR.Width / outPara.LineInterval + 0.5d);
+            int out_height = (int)(WorkR.Height / outPara.LineInterval + 0.5d);
 
             byte[,] grayData = GrayData.Data;
 
@@ -504,16 +500,15 @@ namespace BRALADEX
 
             // Gray output sends the resized data unchanged; the other modes convert it first, with
             // false passed as the extra argument.
-            switch (ele.Transform.Type)
+            switch (Transform.Type)
             {
                 case ImageTransformType.Edge: grayData = TransformEdge(grayData, Transform.Value,false); break;
                 case ImageTransformType.Binary: grayData = TransformBinary(grayData, Transform.Value,false); break;
                 case ImageTransformType.Dither: grayData = TransformDither(grayData, Transform.Value,false); break;
                 default: break;
             }
-            GcodeOutputHelper.GrayDataToGcode(grayData, writer, ele.WorkR.Location, devicePara, outPara, rotary);
+            GcodeOutputHelper.GrayDataToGcode(grayData, writer, WorkR.Location, devicePara, outPara, rotary);
 
-            // ✅ Restore original culture
             CultureInfoHelper.ResetLastCultureInfo();
         }
     }
