@@ -36,7 +36,7 @@ public class SizeChanger
 		mouseLocationOnDragStart=location;
 	}
 
-	public void OnMOuseMove(System.Drawing.Point location, double zoom) {
+	public void OnMouseMove(System.Drawing.Point location, double zoom) {
 		if(this.dragCorner==Corner.Null){
 			return;
 		}
@@ -229,7 +229,7 @@ public class SizeChanger
 
 
 		if(hSize.Width+10<e.PaintR.Height){
-			var aaa=g.Save();
+			var state=g.Save();
 			// Rotating by 270 degrees draws the height label vertically. In the rotated space,
 			// screen y becomes -x and screen x becomes y, which is why the points use -PaintR.Y
 			// and PaintR.Left.
@@ -254,7 +254,7 @@ public class SizeChanger
 
 			g.DrawCenterString(h, this.fontText, this.textBrush, (A21.X+B21.X)/2, A21.Y);
 			// Restores the unrotated transform so later drawing is unaffected.
-			g.Restore(aaa);
+			g.Restore(state);
 		}
 	}
 	public Corner MouseDownOnWhichLocation(Point p) {
@@ -300,7 +300,7 @@ public class SizeChanger
 	/// Tests hot spots in the same order as MouseDownOnWhichLocation, so the cursor matches the
 	/// handle a click would pick. The body falls through to the default cursor.
 	/// </summary>
-	public Cursor WhichCurseShouldMouseBe(Point p) {
+	public Cursor WhichCursorShouldMouseBe(Point p) {
 		if(this.HotSpotAreas[4].Contains(p)){
 			return Cursors.SizeAll;
 		}

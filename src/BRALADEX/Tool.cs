@@ -29,10 +29,10 @@ public static class Tool {
         return string.Format("{0:0.###}{1}", d, BRALADEX.Properties.Settings.Default.SoftSetting.UnitLength);
     }
     /// <summary>
-    /// The value is in mm/min despite the parameter name.
+    /// The value is in mm/min.
     /// </summary>
-    public static string GetPreferSpeedString(double value_mm) {
-        double d = GetPreferSpeed(value_mm);
+    public static string GetPreferSpeedString(double value_mm_min) {
+        double d = GetPreferSpeed(value_mm_min);
         return string.Format("{0:0.###}{1}", d, BRALADEX.Properties.Settings.Default.SoftSetting.UnitSpeed);
     }
 }
