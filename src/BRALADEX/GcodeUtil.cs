@@ -322,7 +322,7 @@ namespace BRALADEX
         /// </summary>
         public static List<Segment> PathOptimization(List<Segment> listSource, double error = 0.1)
         {
-            // Squared so it can be compared with PointStdDistance, which skips the square root;
+            // Squared so it can be compared with PointSquaredDistance, which skips the square root;
             // the default 0.1 becomes 0.01.
             error *= error;
             List<Segment> listNew = new List<Segment>();
@@ -341,8 +341,8 @@ namespace BRALADEX
                     if (listSource[i] != null)
                     {
                         var temp = listSource[i];
-                        var S_Start = PointStdDistance(temp.Start, nowPoint);
-                        var S_End = PointStdDistance(temp.End, nowPoint);
+                        var S_Start = PointSquaredDistance(temp.Start, nowPoint);
+                        var S_End = PointSquaredDistance(temp.End, nowPoint);
                         if (S_Start < error)
                         {
                             listNew.Add(listSource[i]);
@@ -371,8 +371,8 @@ namespace BRALADEX
                     if (i == listSource.Count - 1)
                     {
                         var tempPoint = listSource[changeNum];
-                        var myStd = PointStdDistance(tempPoint.Start, nowPoint);
-                        var l1 = PointStdDistance(tempPoint.End, nowPoint);
+                        var myStd = PointSquaredDistance(tempPoint.Start, nowPoint);
+                        var l1 = PointSquaredDistance(tempPoint.End, nowPoint);
                         if (l1 < myStd)
                         {
                             listSource[changeNum].Reverse();
@@ -492,17 +492,17 @@ namespace BRALADEX
 
 
             //计算 P0P1 与参考线的夹角 α
-            double Dbx = P1.X - P0.X;
-            double Dby = P1.Y - P0.Y;
-            double Dbz = P2.X - P0.X;
-            double Dbf = P2.Y - P0.Y;
+            double dx1 = P1.X - P0.X;
+            double dy1 = P1.Y - P0.Y;
+            double dx2 = P2.X - P0.X;
+            double dy2 = P2.Y - P0.Y;
 
-            double B1 = Dbx * PrimX + Dby * PrimY;
-            double B2 = Math.Sqrt(Dbx * Dbx + Dby * Dby) * Math.Sqrt(PrimX * PrimX + PrimY * PrimY);
+            double B1 = dx1 * PrimX + dy1 * PrimY;
+            double B2 = Math.Sqrt(dx1 * dx1 + dy1 * dy1) * Math.Sqrt(PrimX * PrimX + PrimY * PrimY);
             double S1 = Math.Acos(B1 / B2) * 180.0 / Math.PI;
                                                                //计算P0P2 与参考线的夹角 beta
-            double B3 = Dbz * PrimX + Dbf * PrimY;
-            double B4 = Math.Sqrt(Dbz * Dbz + Dbf * Dbf) * Math.Sqrt(PrimX * PrimX + PrimY * PrimY);
+            double B3 = dx2 * PrimX + dy2 * PrimY;
+            double B4 = Math.Sqrt(dx2 * dx2 + dy2 * dy2) * Math.Sqrt(PrimX * PrimX + PrimY * PrimY);
             double S2 = Math.Acos(B3 / B4) * 180.0 / Math.PI;
 
             // 如果p1.Y<p0.Y 夹角S1 为负值 , 如果p2.Y<p0.Y  夹角S2 为负值
@@ -596,11 +596,11 @@ namespace BRALADEX
         /// 绕某点旋转点
         /// </summary>
         /// <param name="pointMove">被移动点</param>
-        /// <param name="removeAt">中心点</param>
+        /// <param name="center">中心点</param>
         /// <param name="rotateAngle">旋转角度</param>
         /// <param name="clockwise">是否顺时针旋转</param>
         /// <returns></returns>
-        public static PointF RotationAt(PointF pointMove, PointF removeAt, double rotateAngle, bool clockwise)
+        public static PointF RotationAt(PointF pointMove, PointF center, double rotateAngle, bool clockwise)
         {
             if (rotateAngle == 0)
             {
@@ -612,10 +612,10 @@ namespace BRALADEX
             {
                 matrix.Reset();
                 matrix.Rotate((float)(clockwise ? rotateAngle : -rotateAngle));   //顺时针旋转α度（逆时针为正,顺时针为负）  , 经试验得出
-                PointF pr = new PointF(pointMove.X - removeAt.X, pointMove.Y - removeAt.Y);
+                PointF pr = new PointF(pointMove.X - center.X, pointMove.Y - center.Y);
                 PointF[] pArr = { new PointF(pr.X, pr.Y) };
                 matrix.TransformPoints(pArr);
-                return new PointF(pArr[0].X + removeAt.X, pArr[0].Y + removeAt.Y);
+                return new PointF(pArr[0].X + center.X, pArr[0].Y + center.Y);
             }
         }
 
@@ -623,14 +623,13 @@ namespace BRALADEX
         public static (bool ret, List<object> data, string reason) GetSegmentFromDxfFile(string fileName)
         {
             string reason = "";
-            List<object> result = new List<object>();
             return (false, null, reason);
         }
 
         /// <summary>
         /// Squared distance, which is enough for comparisons and avoids Sqrt.
         /// </summary>
-        private static float PointStdDistance(PointF p1, PointF p2)
+        private static float PointSquaredDistance(PointF p1, PointF p2)
         {
             return (p1.X - p2.X) * (p1.X - p2.X) + (p1.Y - p2.Y) * (p1.Y - p2.Y);
         }
