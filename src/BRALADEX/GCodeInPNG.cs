@@ -14,10 +14,10 @@ namespace BRALADEX
         {
             RectangleF area = GcodeUtil.GetAreaFromSegmentList(list);
 
-            float topr = area.Width > area.Height ? area.Width : area.Height;
+            float longerSide = area.Width > area.Height ? area.Width : area.Height;
 
             // Scale the longer side to 900 px, leaving a margin in the 1000 px picture.
-            float scaler = topr / 900;
+            float scaler = longerSide / 900;
 
             Bitmap gcodeBitmap = GcodeUtil.GetImageFromSegment(list, scaler);
 
@@ -64,7 +64,7 @@ namespace BRALADEX
             ms.Write(length, 0, 4);
             ms.Write(checksum, 0, 4);
             // Format version. The reader refuses anything above 1.
-            ms.WriteByte((byte)1);
+            ms.WriteByte(1);
             ms.Write(logo, 0, 4);
 
             byte[] pngBytes = new byte[ms.Length];
@@ -81,7 +81,7 @@ namespace BRALADEX
             list = new List<object>();
 
             byte[] bs = File.ReadAllBytes(fileName);
-            string logo = Encoding.ASCII.GetString(bs, (int)bs.Length - 4, 4);
+            string logo = Encoding.ASCII.GetString(bs, bs.Length - 4, 4);
             // The writer keeps only the first four bytes of the marker.
             if (logo.Equals("BRAL"))
             {
@@ -99,9 +99,9 @@ namespace BRALADEX
 
             // With a 4-byte marker and a 1-byte version, pos starts 17 bytes before the end,
             // length 13 before, and checksum 9 before.
-            int pos = BitConverter.ToInt32(bs, (int)bs.Length - 4 - 1 - 4 - 4 - 4);
-            int length = BitConverter.ToInt32(bs, (int)bs.Length - 4 - 1 - 4 - 4);
-            int checksum = BitConverter.ToInt32(bs, (int)bs.Length - 4 - 1 - 4);
+            int pos = BitConverter.ToInt32(bs, bs.Length - 4 - 1 - 4 - 4 - 4);
+            int length = BitConverter.ToInt32(bs, bs.Length - 4 - 1 - 4 - 4);
+            int checksum = BitConverter.ToInt32(bs, bs.Length - 4 - 1 - 4);
 
             byte[] gcodeByte = bs.Skip(pos).Take(length).ToArray();
 
