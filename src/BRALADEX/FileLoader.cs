@@ -216,10 +216,6 @@ namespace BRALADEX
                                     // polygon closes.
                                     dxfSpline.ControlPoints.Add(dxfSpline.ControlPoints[0]);//如果是闭合线段，那么加上闭合线段
                                 }
-                                bool a1 = dxfSpline.IsPeriodic;
-                                bool a2 = dxfSpline.IsRational;
-                                bool a3 = dxfSpline.IsPlanar;
-                                bool a4 = dxfSpline.IsLinear;
                                 
                                 // Every spline counts as unsupported because it is cut along its
                                 // control polygon, not the true curve.
