@@ -323,13 +323,13 @@ namespace BRALADEX
                     var data = printBitmap.LockBits(new Rectangle(0, 0, dispW, dispH), System.Drawing.Imaging.ImageLockMode.ReadWrite, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                     unsafe
                     {
-                        uint* producerPointer = (uint*)data.Scan0;
+                        uint* pixels = (uint*)data.Scan0;
                         for (int y = yStart; y < yEnd; y++)
                         {
                             for (int x = xStart; x < xEnd; x++)
                             {
-                                uint* checkPoint = producerPointer + (y * dispW + x);
-                                *checkPoint |= 0xff0000;
+                                uint* pixel = pixels + (y * dispW + x);
+                                *pixel |= 0xff0000;
                             }
                         }
                         int pointFromTop = (int)(progressPoint.Y * zoom) + contentRect.Y;
@@ -357,8 +357,8 @@ namespace BRALADEX
                                 if (xTo >= dispW) xTo = dispW - 1;
                                 for (int x = xFrom; x <= xTo; x++)
                                 {
-                                    uint* checkPoint = producerPointer + (pointFromTop * dispW + x);
-                                    *checkPoint |= 0xff0000;
+                                    uint* pixel = pixels + (pointFromTop * dispW + x);
+                                    *pixel |= 0xff0000;
                                 }
                             }
                         }
