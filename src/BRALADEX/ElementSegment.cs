@@ -43,9 +43,9 @@ namespace BRALADEX
             g.TranslateTransform(0, PaintR.Bottom);
             g.ScaleTransform(1, -1);
 
-            foreach (Segment element in Segments)
+            foreach (Segment segment in Segments)
             {
-                if (element is Line l)
+                if (segment is Line l)
                 {
                     Point p1 = new Point((int)((l.Start.X - SegmentsArea.X) * zoom + PaintR.X),
                         (int)((l.Start.Y - SegmentsArea.Y) * zoom));
@@ -53,7 +53,7 @@ namespace BRALADEX
                         (int)((l.End.Y - SegmentsArea.Y) * zoom));
                     g.DrawLine(Pens.Black, p1, p2);
                 }
-                else if (element is Arc a)
+                else if (segment is Arc a)
                 {
                     float width = (float)(a.Rectangle.Width * zoom);
                     float height = (float)(a.Rectangle.Height * zoom);
@@ -69,7 +69,7 @@ namespace BRALADEX
                         a.SweepAngle);
                     }
                 }
-                else if (element is Curve c)
+                else if (segment is Curve c)
                 {
                     PointF[] p = c.Points;
 
