@@ -183,17 +183,17 @@ namespace BRALADEX
                         // that the clockwise arc is swept from end to start.
                         if (move && TYPE == 2)
                         {
-                            var ArcControl = new PointF(startPoint.X + deltaI, startPoint.Y + deltaJ);
+                            var arcCenter = new PointF(startPoint.X + deltaI, startPoint.Y + deltaJ);
                             var end = new PointF(x, y);
-                            Arc arc = GcodeUtil.GetArcFromThreePoint(ArcControl, end, startPoint, false);
+                            Arc arc = GcodeUtil.GetArcFromThreePoint(arcCenter, end, startPoint, false);
                             result.Add(arc);
                             startPoint = end;
                         }
                         if (move && TYPE == 3)
                         {
-                            var ArcControl = new PointF(startPoint.X + deltaI, startPoint.Y + deltaJ);
+                            var arcCenter = new PointF(startPoint.X + deltaI, startPoint.Y + deltaJ);
                             var end = new PointF(x, y);
-                            Arc arc = GcodeUtil.GetArcFromThreePoint(ArcControl, startPoint, end, true);
+                            Arc arc = GcodeUtil.GetArcFromThreePoint(arcCenter, startPoint, end, true);
                             result.Add(arc);
                             startPoint = end;
                         }
@@ -335,7 +335,7 @@ namespace BRALADEX
             {
                 PointF nowPoint = listNew.Last().End;
                 int changeNum = 0;
-                float StdMin = float.MaxValue;
+                float minDistance = float.MaxValue;
                 for (int i = 0; i < listSource.Count; i++)
                 {
                     if (listSource[i] != null)
@@ -358,10 +358,10 @@ namespace BRALADEX
                         }
                         else
                         {
-                            var std = Math.Min(S_Start, S_End);
-                            if (StdMin > std)
+                            var distance = Math.Min(S_Start, S_End);
+                            if (minDistance > distance)
                             {
-                                StdMin = std;
+                                minDistance = distance;
                                 changeNum = i;
                             }
                         }
@@ -370,10 +370,10 @@ namespace BRALADEX
                     // which is already null, so this relies on at least one entry remaining.
                     if (i == listSource.Count - 1)
                     {
-                        var tempPoint = listSource[changeNum];
-                        var myStd = PointSquaredDistance(tempPoint.Start, nowPoint);
-                        var l1 = PointSquaredDistance(tempPoint.End, nowPoint);
-                        if (l1 < myStd)
+                        var nearest = listSource[changeNum];
+                        var startDistance = PointSquaredDistance(nearest.Start, nowPoint);
+                        var endDistance = PointSquaredDistance(nearest.End, nowPoint);
+                        if (endDistance < startDistance)
                         {
                             listSource[changeNum].Reverse();
                         }
@@ -527,7 +527,7 @@ namespace BRALADEX
         /// Debug text dump. The format differs from the input G-code, with colons and no colon
         /// after J, so it cannot be read back by GetSegmentFromGcodeFile.
         /// </summary>
-        public static string GetGcodesString(List<Gcode> gcodes)
+        public static string GetGcodesString(List<GcodeF> gcodes)
         {
             StringBuilder sb = new StringBuilder();
             foreach (var item in gcodes)
