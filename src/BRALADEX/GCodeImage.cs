@@ -18,8 +18,8 @@ namespace BRALADEX
             if (cover == "")
             {
                 var area = GcodeUtil.GetAreaFromSegmentList(list);
-                var k = (area.Width > area.Height ? area.Width : area.Height) / 900; //图像四周需要大概50的空隙
-                image = GcodeUtil.GetImageFromSegment(list, k);
+                var mmPerPixel = (area.Width > area.Height ? area.Width : area.Height) / 900; //图像四周需要大概50的空隙
+                image = GcodeUtil.GetImageFromSegment(list, mmPerPixel);
                 var newImage = new Bitmap(1000, 1000, PixelFormat.Format24bppRgb);
                 var g = Graphics.FromImage(newImage);
                 g.Clear(Color.White);
