@@ -3,7 +3,7 @@ namespace BRALADEX
 public static class G {
     public static FormMain formMain;
     public static IConn Conn;
-    public static ApiHelperNamespace.ApiHelper Api;
+    public static Library.Worker.ApiHelper Api;
     /// <summary>
     /// Plain static int; nothing here synchronizes access to it.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace ApiHelperNamespace
+namespace Library.Worker
 {
     /// <summary>
     /// Reply of the web api: the error text when the call failed, and the call's time in ms.

@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
-namespace ApiHelperNamespace
+namespace Library.Worker
 {
     public class ApiHelper
     {
@@ -16,7 +16,7 @@ namespace ApiHelperNamespace
         /// </summary>
         private static Stopwatch watch = new Stopwatch();
 
-        public static async Task<ApiHelperNamespace.BoolResult> GetBoolean(string url)
+        public static async Task<BoolResult> GetBoolean(string url)
         {
             try
             {
