@@ -32,8 +32,7 @@ namespace Library.Worker
             {
                 // Any failure, whether in the download, in parsing or from a null reply, yields a
                 // result carrying the full exception text, and its timeSpan is not set here.
-                var result = new BoolResult(ex.ToString());
-                return result;
+                return new BoolResult(ex.ToString());
             }
         }
 
@@ -49,8 +48,7 @@ namespace Library.Worker
             }
             catch (Exception ex)
             {
-                var result = new StringResult(ex.ToString());
-                return result;
+                return new StringResult(ex.ToString());
             }
         }
 
@@ -66,8 +64,7 @@ namespace Library.Worker
             }
             catch (Exception ex)
             {
-                var result = new IntResult(ex.ToString());
-                return result;
+                return new IntResult(ex.ToString());
             }
         }
 
@@ -86,8 +83,7 @@ namespace Library.Worker
             }
             catch (Exception ex)
             {
-                var result = new StringResult(ex.ToString());
-                return result;
+                return new StringResult(ex.ToString());
             }
         }
     }
