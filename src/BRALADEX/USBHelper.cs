@@ -4,7 +4,7 @@ namespace BRALADEX
 {
     /// <summary>
     /// The device's USB serial adapter is a CH340, found by its friendly name as
-    /// Tool.SerilaHelper finds it.
+    /// Tool.SerialHelper finds it.
     /// </summary>
     public static class USBHelper
     {

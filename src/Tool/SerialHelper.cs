@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 namespace Tool
 {
-    public static class SerilaHelper
+    public static class SerialHelper
     {
         /// <summary>
         /// Returns full device names, such as "USB-SERIAL CH340 (COM3)", not bare port names.
