@@ -59,8 +59,8 @@ namespace Tool
                 // Substring throw.
                 int start = comName.IndexOf("COM");
                 int end = comName.IndexOf(")");
-                string canname = comName.Substring(start, end - start);
-                comboBox.Items.Add(canname);
+                string portName = comName.Substring(start, end - start);
+                comboBox.Items.Add(portName);
             }
 
             // Selects the first port only when one exists, because setting index 0 on an empty
