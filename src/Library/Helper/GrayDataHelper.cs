@@ -13,12 +13,12 @@ namespace Library.Helper
         /// Returns the luma with the alpha blended over white, plus an alpha map. The alpha map is
         /// null when every pixel was fully opaque.
         /// </summary>
-        public static unsafe (byte[,] color, byte[,] gray) CreatGrayData(Bitmap bitmap, bool disposeSource = false)
+        public static unsafe (byte[,] gray, byte[,] alpha) CreatGrayData(Bitmap bitmap, bool disposeSource = false)
         {
             bool transparent = false;
             int width = bitmap.Width, height = bitmap.Height;
             byte[,] data = new byte[width, height];
-            byte[,] gray = new byte[width, height];
+            byte[,] alpha = new byte[width, height];
             BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             byte* p = (byte*)(bitmapData.Scan0);
             for (int y = 0; y < height; y++)
@@ -36,14 +36,14 @@ namespace Library.Helper
                         // Blends over white. Gray 0 at alpha 128 gives 0 + 255*127/255 = 127.
                         ret = (byte)((ret * a / 255) + (255 * (255 - a) / 255));//简单，全白全黑计算
                     }
-                    gray[x, y] = (byte)a;
+                    alpha[x, y] = (byte)a;
                     data[x, y] = ret;
                 }
             }
             bitmap.UnlockBits(bitmapData);
             if (disposeSource) { bitmap.Dispose(); }
 
-            return (data, transparent ? gray : null);
+            return (data, transparent ? alpha : null);
         }
 
         /// <summary>
