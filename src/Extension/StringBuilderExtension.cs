@@ -37,13 +37,13 @@ namespace Extension
         }
 
         /// <summary>
-        /// The second argument is a length, not an end index: start 2, end 3 copies characters 2 to
+        /// The second argument is a length, not an end index: start 2, length 3 copies characters 2 to
         /// 4.
         /// </summary>
-        public static string Substring(this StringBuilder sb, int start, int end)
+        public static string Substring(this StringBuilder sb, int start, int length)
         {
             StringBuilder newSb = new StringBuilder();
-            for(int i=start; i<start+end; i++)
+            for(int i=start; i<start+length; i++)
             {
                 newSb.Append(sb[i]);
             }
