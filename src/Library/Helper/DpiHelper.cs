@@ -5,17 +5,17 @@ namespace Library.Helper
 {
     public static class DpiHelper
     {
-        static float f;
+        static float factor;
         public static float GetFactor()
         {
             // Zero marks "not yet read". The factor is cached from the screen DPI on first use
             // (144 DPI gives 1.5), and later DPI changes are not picked up.
-            if (f == 0)
+            if (factor == 0)
             {
                 using var g = Graphics.FromHwnd(IntPtr.Zero);
-                f = g.DpiX / 96;
+                factor = g.DpiX / 96;
             }
-            return f;
+            return factor;
         }
 
         public static int GetScaledSize(int origin)
