@@ -64,11 +64,11 @@ namespace Library.View
             Point target = new Point();
             if (context == null)
             {
-                Screen wa = Screen.PrimaryScreen;
+                Screen screen = Screen.PrimaryScreen;
                 // Centers on the primary screen's full bounds, not its working area, and assumes
                 // that screen starts at 0,0.
-                target.X = (wa.Bounds.Width - form.Width) / 2;
-                target.Y = (wa.Bounds.Height - form.Height) / 2;
+                target.X = (screen.Bounds.Width - form.Width) / 2;
+                target.Y = (screen.Bounds.Height - form.Height) / 2;
             }
             else
             {
