@@ -5,7 +5,7 @@ namespace Library.Helper
 {
     /// <summary>
     /// Pixel arrays are indexed [x, y], so the first dimension runs over Width and the second over
-    /// Height. Rotate and Filp keep that layout.
+    /// Height. Rotate and Flip keep that layout.
     /// </summary>
     [Serializable]
     public class GrayData
@@ -91,7 +91,7 @@ namespace Library.Helper
         /// <summary>
         /// Mirrors left to right: column x moves to Width-1-x, and the dimensions stay the same.
         /// </summary>
-        public void Filp()
+        public void Flip()
         {
             var data = new byte[Width, Height];
             for (int x = 0; x < Width; x++)
