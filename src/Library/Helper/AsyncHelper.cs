@@ -47,7 +47,7 @@ namespace Library.Helper
             }
             return false;
         }
-        public static async Task<bool> WaitToFlaseAndLastMillisecond(Func<bool> what, int last, int timeout = int.MaxValue, int check_period = 100)
+        public static async Task<bool> WaitToFalseAndLastMillisecond(Func<bool> what, int last, int timeout = int.MaxValue, int check_period = 100)
         {
             int timeCount = 0;
             while (timeout > 0)
