@@ -274,7 +274,7 @@ namespace Library.Helper
             return bitmap;
         }
 
-        public static unsafe Bitmap CreatEdgeeeImage(short[,] data, int para)
+        public static unsafe Bitmap CreatEdgeImage(short[,] data, int para)
         {
             int width = data.GetLength(0), height = data.GetLength(1);
             //使用的是index8位灰度格式
