@@ -145,8 +145,8 @@ namespace Library.Helper
         ///  css    poly = 0xA02B5E71
         ///  crc32c poly = 0x04C59C60
         /// </summary>
-        /// <param name="ploy"></param>
-        private static void CreateTable(uint ploy)
+        /// <param name="poly"></param>
+        private static void CreateTable(uint poly)
         {
             // Entry i is the CRC of byte i placed in the top eight bits, after eight shift steps.
             // For example, table[1] equals the polynomial itself. The table is filled before it
@@ -159,7 +159,7 @@ namespace Library.Helper
                 {
                     if ((crc & 0x80000000) == 0x80000000) //与1000 0000 xxxx
                     {
-                        crc = (crc << 1) ^ ploy;
+                        crc = (crc << 1) ^ poly;
                     }
                     else
                     {
