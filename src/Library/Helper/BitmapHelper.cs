@@ -472,7 +472,7 @@ namespace Library.Helper
             {
                 return null;
             }
-            float scale = sizeLimit.HasValue ? MathHelper.Min<float>((float)sizeLimit.Value.Width / (float)rect.Width, (float)sizeLimit.Value.Height / (float)rect.Height, 1.0f) : 1.0f;
+            float scale = sizeLimit.HasValue ? MathHelper.Min<float>((float)sizeLimit.Value.Width / rect.Width, (float)sizeLimit.Value.Height / rect.Height, 1.0f) : 1.0f;
             Bitmap newBitmap = CreatBlankBitmap((int)(rect.Width * scale) + leaveWhiteEdge * 2, (int)(rect.Height * scale) + leaveWhiteEdge * 2, PixelFormat.Format16bppRgb565);
             Graphics graphics = Graphics.FromImage(newBitmap);
             graphics.DrawImage(source, new Rectangle(leaveWhiteEdge, leaveWhiteEdge, newBitmap.Width - 2 * leaveWhiteEdge, newBitmap.Height - 2 * leaveWhiteEdge), rect, GraphicsUnit.Pixel);

@@ -97,9 +97,9 @@ namespace Library.Helper
             {
                 for (int x = 0; x < width; x++)
                 {
-                    p[y * bitmapData.Stride + x * 4] = (byte)(data[x, y]);
-                    p[y * bitmapData.Stride + x * 4 + 1] = (byte)(data[x, y]);
-                    p[y * bitmapData.Stride + x * 4 + 2] = (byte)(data[x, y]);
+                    p[y * bitmapData.Stride + x * 4] = data[x, y];
+                    p[y * bitmapData.Stride + x * 4 + 1] = data[x, y];
+                    p[y * bitmapData.Stride + x * 4 + 2] = data[x, y];
                     p[y * bitmapData.Stride + x * 4 + 3] = (byte)(0xff - data[x, y]);
                 }
             }
@@ -143,7 +143,7 @@ namespace Library.Helper
                 return target;
             }
             //工序1，创建从灰度值矩阵中提取的像素
-            double xChangeRate = (double)(width - 1) / (double)(newWidth - 1), yChangeRate = (double)(height - 1) / (double)(newHeight - 1);
+            double xChangeRate = (double)(width - 1) / (newWidth - 1), yChangeRate = (double)(height - 1) / (newHeight - 1);
             for (int y = 0; y < newHeight; y++)
             {
                 for (int x = 0; x < newWidth; x++)
