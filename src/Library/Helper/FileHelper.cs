@@ -250,18 +250,18 @@ namespace Library.Helper
 
         public static string GetFileSizeFriendlyName(double bytes)
         {
-            var temp = new string[] { "B", "KB", "MB", "GB", "TB" };
+            var units = new string[] { "B", "KB", "MB", "GB", "TB" };
             int times = 0;
             // Divides by 1024 until the value is below 1024 or the unit is TB: 1536 gives "1.5
             // KB", and the largest unit stays TB however big the value. The number format follows
             // the current culture.
-            while (bytes >= 1024 && times < temp.Length - 1)
+            while (bytes >= 1024 && times < units.Length - 1)
             {
                 times++;
                 bytes /= 1024;
             }
 
-            return $"{bytes:0.##} {temp[times]}";
+            return $"{bytes:0.##} {units[times]}";
         }
 
         /// <summary>
