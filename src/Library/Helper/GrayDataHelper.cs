@@ -13,12 +13,12 @@ namespace Library.Helper
         /// Returns the luma with the alpha blended over white, plus an alpha map. The alpha map is
         /// null when every pixel was fully opaque.
         /// </summary>
-        public static unsafe (byte[,] color, byte[,] gray) CreatGrayData(Bitmap bitmap, bool disposeSource = false)
+        public static unsafe (byte[,] gray, byte[,] alpha) CreatGrayData(Bitmap bitmap, bool disposeSource = false)
         {
             bool transparent = false;
             int width = bitmap.Width, height = bitmap.Height;
             byte[,] data = new byte[width, height];
-            byte[,] gray = new byte[width, height];
+            byte[,] alpha = new byte[width, height];
             BitmapData bitmapData = bitmap.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
             byte* p = (byte*)(bitmapData.Scan0);
             for (int y = 0; y < height; y++)
@@ -36,14 +36,14 @@ namespace Library.Helper
                         // Blends over white. Gray 0 at alpha 128 gives 0 + 255*127/255 = 127.
                         ret = (byte)((ret * a / 255) + (255 * (255 - a) / 255));//简单，全白全黑计算
                     }
-                    gray[x, y] = (byte)a;
+                    alpha[x, y] = (byte)a;
                     data[x, y] = ret;
                 }
             }
             bitmap.UnlockBits(bitmapData);
             if (disposeSource) { bitmap.Dispose(); }
 
-            return (data, transparent ? gray : null);
+            return (data, transparent ? alpha : null);
         }
 
         /// <summary>
@@ -97,9 +97,9 @@ namespace Library.Helper
             {
                 for (int x = 0; x < width; x++)
                 {
-                    p[y * bitmapData.Stride + x * 4] = (byte)(data[x, y]);
-                    p[y * bitmapData.Stride + x * 4 + 1] = (byte)(data[x, y]);
-                    p[y * bitmapData.Stride + x * 4 + 2] = (byte)(data[x, y]);
+                    p[y * bitmapData.Stride + x * 4] = data[x, y];
+                    p[y * bitmapData.Stride + x * 4 + 1] = data[x, y];
+                    p[y * bitmapData.Stride + x * 4 + 2] = data[x, y];
                     p[y * bitmapData.Stride + x * 4 + 3] = (byte)(0xff - data[x, y]);
                 }
             }
@@ -143,7 +143,7 @@ namespace Library.Helper
                 return target;
             }
             //工序1，创建从灰度值矩阵中提取的像素
-            double xChangeRate = (double)(width - 1) / (double)(newWidth - 1), yChangeRate = (double)(height - 1) / (double)(newHeight - 1);
+            double xChangeRate = (double)(width - 1) / (newWidth - 1), yChangeRate = (double)(height - 1) / (newHeight - 1);
             for (int y = 0; y < newHeight; y++)
             {
                 for (int x = 0; x < newWidth; x++)

@@ -3,7 +3,7 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 
-namespace ApiHelperNamespace
+namespace Library.Worker
 {
     public class ApiHelper
     {
@@ -16,7 +16,7 @@ namespace ApiHelperNamespace
         /// </summary>
         private static Stopwatch watch = new Stopwatch();
 
-        public static async Task<ApiHelperNamespace.BoolResult> GetBoolean(string url)
+        public static async Task<BoolResult> GetBoolean(string url)
         {
             try
             {
@@ -32,8 +32,7 @@ namespace ApiHelperNamespace
             {
                 // Any failure, whether in the download, in parsing or from a null reply, yields a
                 // result carrying the full exception text, and its timeSpan is not set here.
-                var result = new BoolResult(ex.ToString());
-                return result;
+                return new BoolResult(ex.ToString());
             }
         }
 
@@ -49,8 +48,7 @@ namespace ApiHelperNamespace
             }
             catch (Exception ex)
             {
-                var result = new StringResult(ex.ToString());
-                return result;
+                return new StringResult(ex.ToString());
             }
         }
 
@@ -66,8 +64,7 @@ namespace ApiHelperNamespace
             }
             catch (Exception ex)
             {
-                var result = new IntResult(ex.ToString());
-                return result;
+                return new IntResult(ex.ToString());
             }
         }
 
@@ -86,8 +83,7 @@ namespace ApiHelperNamespace
             }
             catch (Exception ex)
             {
-                var result = new StringResult(ex.ToString());
-                return result;
+                return new StringResult(ex.ToString());
             }
         }
     }

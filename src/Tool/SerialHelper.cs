@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 namespace Tool
 {
-    public static class SerilaHelper
+    public static class SerialHelper
     {
         /// <summary>
         /// Returns full device names, such as "USB-SERIAL CH340 (COM3)", not bare port names.
@@ -59,8 +59,8 @@ namespace Tool
                 // Substring throw.
                 int start = comName.IndexOf("COM");
                 int end = comName.IndexOf(")");
-                string canname = comName.Substring(start, end - start);
-                comboBox.Items.Add(canname);
+                string portName = comName.Substring(start, end - start);
+                comboBox.Items.Add(portName);
             }
 
             // Selects the first port only when one exists, because setting index 0 on an empty
