@@ -51,10 +51,10 @@ namespace TrueTypeText.Drawing
             for (int i = 0; i < Points.Count - 1; i += 3)
             {
                 var P0 = Points[i];
-                var P2 = Points[i + 3];
+                var P3 = Points[i + 3];
 
                 // 计算切分的段数，通过控制点的位置决定
-                var distance = PointDistance(P0, P2);
+                var distance = PointDistance(P0, P3);
                 // The segment count uses the chord length, not the arc length; a chord of 10 with
                 // a maximum length of 3 gives 4 segments. A closed segment (P0 equal to P3) gives
                 // 1 segment.
