@@ -53,7 +53,7 @@ namespace TrueTypeText.Drawing
         {
             // Scales about the coordinate origin (0,0), so the position of the outline moves along
             // with its size.
-            Origin = new PointF((float)(Origin.X * zoomW), (float)(Origin.Y * zoomH));
+            Origin = new PointF(Origin.X * zoomW, Origin.Y * zoomH);
             Area = new RectangleF(Area.X * zoomW, Area.Y * zoomH, Area.Width * zoomW, Area.Height * zoomH);
             for (int i = 0; i < Polygons.Count; i++)
             {
@@ -61,8 +61,8 @@ namespace TrueTypeText.Drawing
                 {
                     for (int k = 0; k < Polygons[i].Lines[j].Points.Count; k++)
                     {
-                        float x = (float)(Polygons[i].Lines[j].Points[k].X * zoomW);
-                        float y = (float)(Polygons[i].Lines[j].Points[k].Y * zoomH);
+                        float x = Polygons[i].Lines[j].Points[k].X * zoomW;
+                        float y = Polygons[i].Lines[j].Points[k].Y * zoomH;
                         Polygons[i].Lines[j].Points[k] = new PointF(x, y);
                     }
                 }
@@ -79,7 +79,7 @@ namespace TrueTypeText.Drawing
         public void Transform(float offsetX, float offsetY, float zoomW, float zoomH)
         {
             //所有坐标数据都需要进行相应的缩放变换
-            Origin = new PointF((float)(Origin.X * zoomW + offsetX), (float)(Origin.Y * zoomH + offsetY));
+            Origin = new PointF(Origin.X * zoomW + offsetX, Origin.Y * zoomH + offsetY);
             // Applies the same scale-then-shift as the point loop, so Area still contains the
             // transformed points.
             Area = new RectangleF(Area.X * zoomW + offsetX, Area.Y * zoomH + offsetY, Area.Width * zoomW, Area.Height * zoomH);
@@ -89,8 +89,8 @@ namespace TrueTypeText.Drawing
                 {
                     for (int k = 0; k < Polygons[i].Lines[j].Points.Count; k++)
                     {
-                        float x = (float)(Polygons[i].Lines[j].Points[k].X * zoomW + offsetX);
-                        float y = (float)(Polygons[i].Lines[j].Points[k].Y * zoomH + offsetY);
+                        float x = Polygons[i].Lines[j].Points[k].X * zoomW + offsetX;
+                        float y = Polygons[i].Lines[j].Points[k].Y * zoomH + offsetY;
                         Polygons[i].Lines[j].Points[k] = new PointF(x, y);
                     }
                 }

@@ -58,7 +58,7 @@ namespace TrueTypeText.Drawing
                 // The segment count uses the chord length, not the arc length; a chord of 10 with
                 // a maximum length of 3 gives 4 segments. A closed segment (P0 equal to P3) gives
                 // 1 segment.
-                int segments = Math.Max(1, (int)Math.Ceiling((double)distance / segmentMaxLength));
+                int segments = Math.Max(1, (int)Math.Ceiling(distance / segmentMaxLength));
 
                 // 将曲线分成多个线段
                 var approximated = ApproximateCubicBezier(Points[i], Points[i + 1], Points[i + 2], Points[i + 3], segments);

@@ -115,7 +115,7 @@ namespace TrueTypeText.Drawing
                             PointF[] pts = l.Points.ToArray();
                             for (int i = 0; i < pts.Count(); i++)
                             {
-                                pts[i] = new PointF((float)(pts[i].X * zoomW + offsetX), (float)(pts[i].Y * zoomH + offsetY));
+                                pts[i] = new PointF(pts[i].X * zoomW + offsetX, pts[i].Y * zoomH + offsetY);
                             }
                             // Drawing the outline unfilled shows both the lines and the red
                             // markers.
@@ -133,7 +133,7 @@ namespace TrueTypeText.Drawing
                             PointF[] pFs = l.Points.ToArray();
                             for (int i = 0; i < pFs.Count(); i++)
                             {
-                                pFs[i] = new PointF((float)(pFs[i].X * zoomW + offsetX), (float)(pFs[i].Y * zoomH + offsetY));
+                                pFs[i] = new PointF(pFs[i].X * zoomW + offsetX, pFs[i].Y * zoomH + offsetY);
                             }
                             // AddBeziers needs 1 + 3n points, which is the layout Bezierline
                             // holds.

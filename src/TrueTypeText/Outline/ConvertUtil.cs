@@ -14,7 +14,7 @@ namespace TrueTypeText.Outline
         public static float FixedToFloat(FIXED val)
         {
             // The fractional part is divided by 65536, so a fract of 0x8000 reads as exactly 0.5.
-            return (float)val.value + (float)val.fract / 65536; ;
+            return val.value + (float)val.fract / 65536;
         }
 
         /// <summary>
