@@ -117,10 +117,10 @@ namespace TrueTypeText.Outline
                         // record is a TTPOLYCURVEHEAD followed by cpfx POINTFX values.
                         while (index < end)
                         {
-                            TTPOLYCURVEHEAD line = (TTPOLYCURVEHEAD)Marshal.PtrToStructure(new IntPtr(currentBufferOffset + index), typeof(TTPOLYCURVEHEAD));
+                            TTPOLYCURVEHEAD curveHeader = (TTPOLYCURVEHEAD)Marshal.PtrToStructure(new IntPtr(currentBufferOffset + index), typeof(TTPOLYCURVEHEAD));
                             index += polyCurveHeadSize;
-                            DLine l = new DLine(line.wType);
-                            for (int i = 0; i < line.cpfx; i++)
+                            DLine l = new DLine(curveHeader.wType);
+                            for (int i = 0; i < curveHeader.cpfx; i++)
                             {
                                 POINTFX pfx = (POINTFX)Marshal.PtrToStructure(new IntPtr(currentBufferOffset + index), typeof(POINTFX));
                                 l.Points.Add(pfx);
