@@ -36,7 +36,7 @@ namespace TrueTypeText.Outline
         /// <summary>
         /// Copies the integer x and y of a GDI POINT into a System.Drawing.Point.
         /// </summary>
-        public static System.Drawing.Point POINTPoint(POINT p)
+        public static System.Drawing.Point POINTToPoint(POINT p)
         {
             return new Point(p.x, p.y);
         }

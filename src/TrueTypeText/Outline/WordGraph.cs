@@ -93,7 +93,7 @@ namespace TrueTypeText.Outline
                 try
                 {
                     GdiNativeMethods.GetGlyphOutlineW(hdc, uChar, GGO_BEZIER, out gm, (uint)size, pBuffer, ref mat2);
-                    Point blackBoxOrigin = ConvertUtil.POINTPoint(gm.gmptGlyphOrigin);
+                    Point blackBoxOrigin = ConvertUtil.POINTToPoint(gm.gmptGlyphOrigin);
                     outline = new DOutline(gm.gmBlackBoxX, gm.gmBlackBoxY, gm.gmCellIncX, gm.gmCellIncY, blackBoxOrigin);
                     int polygonHeaderSize = Marshal.SizeOf(typeof(TTPOLYGONHEADER));
                     int polyCurveHeadSize = Marshal.SizeOf(typeof(TTPOLYCURVEHEAD));
