@@ -33,9 +33,9 @@ namespace TrueTypeText.Drawing
         public void Offset(float x, float y)
         {
             Area.Offset(x, y);
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
-                cof.Offset(x, y);
+                charOutline.Offset(x, y);
             }
         }
 
@@ -50,9 +50,9 @@ namespace TrueTypeText.Drawing
             float zoomH = newHeight / Area.Height;
             // Scales about (0,0), like CharOutline.Resize, so the position of Area changes too.
             Area = new RectangleF(Area.X * zoomW, Area.Y * zoomH, Area.Width * zoomW, Area.Height * zoomH);
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
-                cof.Resize(zoomW, zoomH);
+                charOutline.Resize(zoomW, zoomH);
             }
 
         }
@@ -74,10 +74,10 @@ namespace TrueTypeText.Drawing
             //给页面矩形变量赋值
             Area = area;
             //抛动全部的文字轮廓线坐标点
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
                 // CharOutline.Transform does not scale CellIncX or CellIncY.
-                cof.Transform(offsetX, offsetY, zoomW, zoomH);
+                charOutline.Transform(offsetX, offsetY, zoomW, zoomH);
             }
         }
 
@@ -102,10 +102,10 @@ namespace TrueTypeText.Drawing
             List<Region> regions = new List<Region>();
             //绘制文字
             List<GraphicsPath> paths = new List<GraphicsPath>();
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
                 Region r = null;
-                foreach (Polygon polygon in cof.Polygons)
+                foreach (Polygon polygon in charOutline.Polygons)
                 {
                     GraphicsPath path = new GraphicsPath();
                     foreach (Line l in polygon.Lines)
