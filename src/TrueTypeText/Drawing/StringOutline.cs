@@ -33,9 +33,9 @@ namespace TrueTypeText.Drawing
         public void Offset(float x, float y)
         {
             Area.Offset(x, y);
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
-                cof.Offset(x, y);
+                charOutline.Offset(x, y);
             }
         }
 
@@ -50,9 +50,9 @@ namespace TrueTypeText.Drawing
             float zoomH = newHeight / Area.Height;
             // Scales about (0,0), like CharOutline.Resize, so the position of Area changes too.
             Area = new RectangleF(Area.X * zoomW, Area.Y * zoomH, Area.Width * zoomW, Area.Height * zoomH);
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
-                cof.Resize(zoomW, zoomH);
+                charOutline.Resize(zoomW, zoomH);
             }
 
         }
@@ -74,10 +74,10 @@ namespace TrueTypeText.Drawing
             //给页面矩形变量赋值
             Area = area;
             //抛动全部的文字轮廓线坐标点
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
                 // CharOutline.Transform does not scale CellIncX or CellIncY.
-                cof.Transform(offsetX, offsetY, zoomW, zoomH);
+                charOutline.Transform(offsetX, offsetY, zoomW, zoomH);
             }
         }
 
@@ -102,10 +102,10 @@ namespace TrueTypeText.Drawing
             List<Region> regions = new List<Region>();
             //绘制文字
             List<GraphicsPath> paths = new List<GraphicsPath>();
-            foreach (CharOutline cof in CharOutlines)
+            foreach (CharOutline charOutline in CharOutlines)
             {
                 Region r = null;
-                foreach (Polygon polygon in cof.Polygons)
+                foreach (Polygon polygon in charOutline.Polygons)
                 {
                     GraphicsPath path = new GraphicsPath();
                     foreach (Line l in polygon.Lines)
@@ -115,7 +115,7 @@ namespace TrueTypeText.Drawing
                             PointF[] pts = l.Points.ToArray();
                             for (int i = 0; i < pts.Count(); i++)
                             {
-                                pts[i] = new PointF((float)(pts[i].X * zoomW + offsetX), (float)(pts[i].Y * zoomH + offsetY));
+                                pts[i] = new PointF(pts[i].X * zoomW + offsetX, pts[i].Y * zoomH + offsetY);
                             }
                             // Drawing the outline unfilled shows both the lines and the red
                             // markers.
@@ -133,7 +133,7 @@ namespace TrueTypeText.Drawing
                             PointF[] pFs = l.Points.ToArray();
                             for (int i = 0; i < pFs.Count(); i++)
                             {
-                                pFs[i] = new PointF((float)(pFs[i].X * zoomW + offsetX), (float)(pFs[i].Y * zoomH + offsetY));
+                                pFs[i] = new PointF(pFs[i].X * zoomW + offsetX, pFs[i].Y * zoomH + offsetY);
                             }
                             // AddBeziers needs 1 + 3n points, which is the layout Bezierline
                             // holds.

@@ -14,7 +14,7 @@ namespace TrueTypeText.Outline
         public static float FixedToFloat(FIXED val)
         {
             // The fractional part is divided by 65536, so a fract of 0x8000 reads as exactly 0.5.
-            return (float)val.value + (float)val.fract / 65536; ;
+            return val.value + (float)val.fract / 65536;
         }
 
         /// <summary>
@@ -36,7 +36,7 @@ namespace TrueTypeText.Outline
         /// <summary>
         /// Copies the integer x and y of a GDI POINT into a System.Drawing.Point.
         /// </summary>
-        public static System.Drawing.Point POINTPoint(POINT p)
+        public static System.Drawing.Point POINTToPoint(POINT p)
         {
             return new Point(p.x, p.y);
         }

@@ -93,7 +93,7 @@ namespace TrueTypeText.Outline
                 try
                 {
                     GdiNativeMethods.GetGlyphOutlineW(hdc, uChar, GGO_BEZIER, out gm, (uint)size, pBuffer, ref mat2);
-                    Point blackBoxOrigin = ConvertUtil.POINTPoint(gm.gmptGlyphOrigin);
+                    Point blackBoxOrigin = ConvertUtil.POINTToPoint(gm.gmptGlyphOrigin);
                     outline = new DOutline(gm.gmBlackBoxX, gm.gmBlackBoxY, gm.gmCellIncX, gm.gmCellIncY, blackBoxOrigin);
                     int polygonHeaderSize = Marshal.SizeOf(typeof(TTPOLYGONHEADER));
                     int polyCurveHeadSize = Marshal.SizeOf(typeof(TTPOLYCURVEHEAD));
@@ -117,10 +117,10 @@ namespace TrueTypeText.Outline
                         // record is a TTPOLYCURVEHEAD followed by cpfx POINTFX values.
                         while (index < end)
                         {
-                            TTPOLYCURVEHEAD line = (TTPOLYCURVEHEAD)Marshal.PtrToStructure(new IntPtr(currentBufferOffset + index), typeof(TTPOLYCURVEHEAD));
+                            TTPOLYCURVEHEAD curveHeader = (TTPOLYCURVEHEAD)Marshal.PtrToStructure(new IntPtr(currentBufferOffset + index), typeof(TTPOLYCURVEHEAD));
                             index += polyCurveHeadSize;
-                            DLine l = new DLine(line.wType);
-                            for (int i = 0; i < line.cpfx; i++)
+                            DLine l = new DLine(curveHeader.wType);
+                            for (int i = 0; i < curveHeader.cpfx; i++)
                             {
                                 POINTFX pfx = (POINTFX)Marshal.PtrToStructure(new IntPtr(currentBufferOffset + index), typeof(POINTFX));
                                 l.Points.Add(pfx);
